@@ -1,0 +1,12 @@
+/*
+ * Three modes: Always, ExtractionPointsCompleted and Never.
+ */
+namespace DeathHeadHopper.DeathHead.Handlers
+{
+    public enum AnchorMode
+    {
+        Always,
+        ExtractionPointsCompleted,
+        Never
+    }
+}

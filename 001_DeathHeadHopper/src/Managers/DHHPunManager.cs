@@ -1,0 +1,72 @@
+using Photon.Pun;
+using Photon.Realtime;
+
+namespace DeathHeadHopper.Managers
+{
+	public class DHHPunManager : MonoBehaviourPun
+	{
+		internal static string hostVersion = string.Empty;
+		internal static string localVersion = string.Empty;
+
+		public static DHHPunManager instance { get; private set; }
+
+		protected void Awake()
+		{
+			instance = this;
+
+			if (!TryGetComponent<PhotonView>(out var photonView))
+				photonView = gameObject.AddComponent<PhotonView>();
+
+			photonView.ViewID = 745;
+		}
+
+		/// <summary>
+		/// Run a remote check to get the host version of DHH
+		/// </summary>
+		internal void VersionCheck()
+		{
+			localVersion = $"{DeathHeadHopper.Version}";
+			DeathHeadHopper.Logger.LogInfo($"DeathHeadHopper version: {localVersion}");
+
+			// Save host version, host shouldn't store version from RPCs
+			if (SemiFunc.IsMasterClientOrSingleplayer())
+				hostVersion = localVersion;
+
+			// Do RPC call to get remote version, no need to do it if we are in singleplayer
+			if (!SemiFunc.IsMultiplayer() || PhotonNetwork.PlayerList.Length == 1) return;
+
+			if (SemiFunc.IsMasterClient())
+				photonView.RPC(nameof(VersionCheckRPC), RpcTarget.Others, localVersion);
+			else
+				photonView.RPC(nameof(VersionCheckRPC), RpcTarget.MasterClient, localVersion);
+		}
+
+		/// <summary>
+		/// RPC that runs version checks
+		/// </summary>
+		[PunRPC]
+		internal void VersionCheckRPC(string remoteVersion, PhotonMessageInfo info)
+		{
+			string localVersion = DeathHeadHopper.Version.ToString();
+
+			if (!SemiFunc.IsMasterClientOrSingleplayer())
+			{
+				hostVersion = remoteVersion;
+
+				if (localVersion != remoteVersion)
+				{
+					DeathHeadHopper.Logger.LogWarning($"Master client has a different version of DeathHeadHopper! Local version: {localVersion}, Remote version: {remoteVersion}");
+				}
+			}
+			else // if host
+			{
+				Player sender = info.Sender;
+
+				if (localVersion != remoteVersion)
+				{
+					DeathHeadHopper.Logger.LogWarning($"Player {sender.NickName} has a different version of DeathHeadHopper! Local version: {localVersion}, Remote version: {remoteVersion}");
+				}
+			}
+		}
+	}
+}
