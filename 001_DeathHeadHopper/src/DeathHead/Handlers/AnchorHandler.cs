@@ -145,7 +145,7 @@ internal class AnchorHandler : MonoBehaviour
 	/// <summary>
 	/// Runs on the host only. The anchor is released when the head has been held longer than
 	/// unAnchorDelay, when the head is not triggered, or when the config forbids anchors. Anchors
-	/// are allowed after extraction, or during levels in DuringLevels mode.
+	/// are allowed after extraction, or during levels in Always mode.
 	/// </summary>
 	private void UpdateAnchorState()
 	{
@@ -173,7 +173,7 @@ internal class AnchorHandler : MonoBehaviour
 		}
 		unAnchorTimer = (controller.impactDetector.physGrabObject.grabbed ? (unAnchorTimer + Time.deltaTime) : 0f);
 		reAnchorCooldown = (controller.impactDetector.physGrabObject.grabbed ? (reAnchorCooldown - Time.deltaTime) : 0.5f);
-		bool anchorAllowed = DHHConfigManager.anchorMode.Value != AnchorMode.Never && (RoundDirector.instance.allExtractionPointsCompleted || (DHHConfigManager.anchorMode.Value == AnchorMode.DuringLevels && SemiFunc.RunIsLevel()));
+		bool anchorAllowed = DHHConfigManager.anchorMode.Value != AnchorMode.Never && (RoundDirector.instance.allExtractionPointsCompleted || (DHHConfigManager.anchorMode.Value == AnchorMode.Always && SemiFunc.RunIsLevel()));
 		if (unAnchorTimer > unAnchorDelay || !controller.deathHead.triggered || !anchorAllowed)
 		{
 			if (isAnchored)
