@@ -37,7 +37,7 @@ namespace Stubs
 
         private static void Wake(Component c)
         {
-            if (!(c is MonoBehaviour)) return;
+            if (!(c is MonoBehaviour) || !objects.Contains(c.gameObject)) return;
             if (awake.Add(c)) Call(c, "Awake");
             if (c && ((Behaviour)c).enabled && c.gameObject.activeInHierarchy) Call(c, "OnEnable");
         }
