@@ -90,7 +90,7 @@ public static class DHHAssetManager
             // Dictionary.Add throws on a duplicate itemAssetName, which ends the loop for any
             // remaining items.
             shopItems.Add(item.itemAssetName, item);
-            Items.RegisterItem(item);
+            REPOLib.Modules.Items.RegisterItem(item);
         }
     }
 
