@@ -90,6 +90,7 @@ namespace Stubs
         {
             foreach (MonoBehaviour b in Running()) if (b) Call(b, "FixedUpdate");
             Physics.Step(Time.fixedDeltaTime);
+            Time.fixedTime += Time.fixedDeltaTime;
         }
 
         /// <summary>Destroys every object and clears time, as a new scene (used between tests).</summary>
