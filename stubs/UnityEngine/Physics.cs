@@ -6,6 +6,8 @@ using System.Linq;
 
 namespace UnityEngine
 {
+    public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
+
     public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
 
     public struct LayerMask
@@ -55,11 +57,20 @@ namespace UnityEngine
         public float angularDrag = 0.05f;
         public bool useGravity = true;
         public bool isKinematic;
+        public bool detectCollisions = true;
         public float sleepThreshold = 0.005f;
         internal bool touchingFloor;
 
         public Vector3 position { get => transform.position; set => transform.position = value; }
         public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
+        /// <summary>Colliders of other bodies, within their radius, along the way from here.</summary>
+        public RaycastHit[] SweepTestAll(Vector3 direction, float maxDistance, QueryTriggerInteraction query) =>
+            Object.FindObjectsOfType<Collider>().Where(c => c.attachedRigidbody != this && !c.transform.IsChildOf(transform))
+                .Select(c => (c, along: Vector3.Dot(c.transform.position - position, direction.normalized)))
+                .Where(x => x.along >= 0 && x.along <= maxDistance
+                    && Vector3.Distance(position + direction.normalized * x.along, x.c.transform.position) <= x.c.radius + (GetComponent<Collider>()?.radius ?? 0))
+                .Select(x => new RaycastHit { collider = x.c, distance = x.along, point = x.c.transform.position }).ToArray();
+
         public void MovePosition(Vector3 p) => transform.position = p;
         public void MoveRotation(Quaternion r) => transform.rotation = r;
 
@@ -128,6 +139,10 @@ namespace UnityEngine
         {
             foreach (MonoBehaviour b in rb.GetComponents<MonoBehaviour>().Where(b => b.enabled)) Stubs.Engine.Call(b, message, collision);
         }
+
+        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask) =>
+            Object.FindObjectsOfType<Collider>().Where(c => (layerMask & 1 << c.gameObject.layer) != 0
+                && Vector3.Distance(c.transform.position, position) <= radius + c.radius).ToArray();
 
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask)
         {

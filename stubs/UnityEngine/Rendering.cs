@@ -10,6 +10,11 @@ namespace UnityEngine
     {
         private readonly Dictionary<int, object> values = new Dictionary<int, object>();
         public Color color;
+        public Vector2 mainTextureScale;
+        public Vector2 mainTextureOffset;
+        private readonly HashSet<string> keywords = new HashSet<string>();
+        public void EnableKeyword(string keyword) => keywords.Add(keyword);
+        public void SetColor(string name, Color c) => values[name.GetHashCode()] = c;
         public void SetColor(int id, Color c) => values[id] = c;
         public void SetFloat(int id, float f) => values[id] = f;
         public Color GetColor(int id) => values.TryGetValue(id, out object v) ? (Color)v : default;
@@ -55,8 +60,13 @@ namespace UnityEngine
         public void Stop(bool withChildren) => isPlaying = false;
     }
 
+    public enum LineTextureMode { Stretch, Tile }
+
     public class LineRenderer : Renderer
     {
+        public LineTextureMode textureMode;
+        public Rendering.ShadowCastingMode shadowCastingMode;
+        public AnimationCurve widthCurve;
         public int positionCount;
         public float startWidth, endWidth;
         public Color startColor, endColor;
@@ -67,6 +77,11 @@ namespace UnityEngine
             positions[index] = p;
         }
         public Vector3 GetPosition(int index) => positions[index];
+        public void SetPositions(Vector3[] p)
+        {
+            positions = (Vector3[])p.Clone();
+            positionCount = p.Length;
+        }
     }
 
     public class AudioClip : Object { }
@@ -82,18 +97,50 @@ namespace UnityEngine
         public void Stop() => isPlaying = false;
     }
 
+    public struct Keyframe
+    {
+        public float time, value, inTangent, outTangent;
+        public Keyframe(float time, float value) : this(time, value, 0, 0) { }
+        public Keyframe(float time, float value, float inTangent, float outTangent)
+        {
+            this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent;
+        }
+    }
+
     public class AnimationCurve
     {
-        /// <summary>Linear from (0,0) to (1,1) with smoothstep easing, as an in-out curve.</summary>
+        private readonly List<Keyframe> keys = new List<Keyframe>();
+        public int AddKey(float time, float value) => AddKey(new Keyframe(time, value));
+        public int AddKey(Keyframe key)
+        {
+            keys.Add(key);
+            keys.Sort((a, b) => a.time.CompareTo(b.time));
+            return keys.IndexOf(key);
+        }
+
+        /// <summary>Linear between keys; a curve without keys eases in and out from (0,0) to (1,1).</summary>
         public float Evaluate(float time)
         {
-            float t = Mathf.Clamp01(time);
-            return t * t * (3f - 2f * t);
+            if (keys.Count == 0)
+            {
+                float t = Mathf.Clamp01(time);
+                return t * t * (3f - 2f * t);
+            }
+            if (time <= keys[0].time) return keys[0].value;
+            for (int i = 1; i < keys.Count; i++)
+                if (time <= keys[i].time)
+                    return Mathf.Lerp(keys[i - 1].value, keys[i].value, Mathf.InverseLerp(keys[i - 1].time, keys[i].time, time));
+            return keys[keys.Count - 1].value;
         }
     }
 
     [AttributeUsage(AttributeTargets.Field)]
     public class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
+}
+
+namespace UnityEngine.Rendering
+{
+    public enum ShadowCastingMode { Off, On }
 }
 
 namespace Unity.VisualScripting

@@ -65,6 +65,8 @@ namespace UnityEngine
         public void LookAt(Transform target) => LookAt(target.position);
         public void Rotate(Vector3 eulers) => localRotation = localRotation * Quaternion.Euler(eulers);
 
+        public bool IsChildOf(Transform p) => this == p || (_parent is object && _parent.IsChildOf(p));
+
         public Transform Find(string path)
         {
             Transform t = this;
