@@ -42,6 +42,8 @@ public class GameDirector : MonoBehaviour
     public static GameDirector instance;
     public gameState currentState;
     public List<PlayerAvatar> PlayerList = new List<PlayerAvatar>();
+    public CameraShake CameraShake = new CameraShake();
+    public CameraShake CameraImpact = new CameraShake();
     protected void Awake() => instance = this;
     public void gameStateLoad() => currentState = gameState.Load;
     public void gameStateStart() => currentState = gameState.Main;
@@ -113,4 +115,11 @@ public class Sound
     public AudioSource Play(Vector3 position) { timesPlayed++; return Source; }
     public void PlayLoop(bool loop, float fadeInSpeed, float fadeOutSpeed, float pitchMultiplier) { looping = loop; Pitch = pitchMultiplier; }
     public void Stop() => looping = false;
+}
+
+public class CameraShake
+{
+    /// <summary>Stand-in only: how often a shake was asked for.</summary>
+    public int shakes;
+    public void ShakeDistance(float strength, float distanceMin, float distanceMax, Vector3 position, float time) => shakes++;
 }

@@ -75,9 +75,13 @@ public class SpectateCamera : MonoBehaviour
     public void PlayerSwitch(bool _next = true) { }
 }
 
-public class PhysGrabber : MonoBehaviour
+public class PhysGrabber : MonoBehaviourPun
 {
-    public void ReleaseObject(float disableTimer = 0.1f) { }
+    public Transform physGrabBeam;
+    /// <summary>Stand-in only: whether this grabber let go.</summary>
+    public bool released;
+    [PunRPC]
+    public void ReleaseObjectRPC(bool physGrabEnded, float disableTimer) => released = true;
 }
 
 public class PhysGrabObject : MonoBehaviourPun
@@ -89,12 +93,13 @@ public class PhysGrabObject : MonoBehaviourPun
     public Vector3 frozenVelocity;
     public bool lightBreakImpulse, mediumBreakImpulse, heavyBreakImpulse;
     public void Teleport(Vector3 position, Quaternion rotation) => transform.SetPositionAndRotation(position, rotation);
-    public void FreezeForces(Vector3 force, Vector3 torque) { frozen = true; frozenVelocity = force; }
+    public void FreezeForces(float duration, Vector3 force, Vector3 torque) => frozen = true;
 }
 
 public class PhysGrabCart : MonoBehaviourPun
 {
     public PhysGrabObject physGrabObject;
+    public Transform cartGrabPoint;
     public bool isSmallCart;
 }
 

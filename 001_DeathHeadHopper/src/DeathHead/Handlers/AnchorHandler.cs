@@ -106,7 +106,7 @@ internal class AnchorHandler : MonoBehaviour
 		// The pull acts only beyond AnchorRadius and grows with distance, capped at the default
 		// rebound force. For example, radius 8 and distance 12 give 12 / 8 × 0.05 = 0.075 before
 		// the cap.
-		controller.reboundHandler.AddReboundForce(new ReboundHandler.Rebound(() => anchorOrigin - base.transform.position, () => isAnchored && distanceFromAnchor > AnchorRadius, () => Mathf.Min(distanceFromAnchor / AnchorRadius * anchorReboundForce, controller.reboundHandler.defaultReboundForce), sendToMaster: false));
+		controller.reboundHandler.AddReboundForce(new ReboundHandler.Rebound(() => anchorOrigin - base.transform.position, () => isAnchored && distanceFromAnchor > AnchorRadius, () => Mathf.Min(distanceFromAnchor / AnchorRadius * anchorReboundForce, controller.reboundHandler.defaultReboundForce), shouldNegateProductVelocity: false));
 		controller.eyeHandler.eyeNegativeConditions.Add(() => controller.anchorHandler.anchoredFor > 0.1f && controller.anchorHandler.anchoredFor < 1f);
 		// Past lightThreshold (95%) of the radius the eyes turn negative and flicker, at the same
 		// point where the tether starts to change colour.
