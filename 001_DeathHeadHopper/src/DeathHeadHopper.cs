@@ -56,7 +56,7 @@ namespace DeathHeadHopper
 
         internal void Unpatch()
         {
-            Harmony?.UnpatchSelf();
+            Harmony?.UnpatchAll(Harmony.Id);
         }
     }
 }

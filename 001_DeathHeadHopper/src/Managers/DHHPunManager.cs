@@ -1,5 +1,9 @@
+using System.Linq;
+using DeathHeadHopper.Abilities;
+using DeathHeadHopper.DeathHead;
 using Photon.Pun;
 using Photon.Realtime;
+using UnityEngine;
 
 namespace DeathHeadHopper.Managers
 {
@@ -14,6 +18,11 @@ namespace DeathHeadHopper.Managers
 		{
 			instance = this;
 
+			EnsurePhotonView();
+		}
+
+		internal void EnsurePhotonView()
+		{
 			if (!TryGetComponent<PhotonView>(out var photonView))
 				photonView = gameObject.AddComponent<PhotonView>();
 
@@ -67,6 +76,41 @@ namespace DeathHeadHopper.Managers
 					DeathHeadHopper.Logger.LogWarning($"Player {sender.NickName} has a different version of DeathHeadHopper! Local version: {localVersion}, Remote version: {remoteVersion}");
 				}
 			}
+		}
+			/// <summary>
+		/// Runs on the host: takes the ability's energy cost from that player's head, and has the owner's
+		/// client raise the ability's m_AbilityUsedLocal.
+		/// </summary>
+		internal void AbilityUsed(string steamID, AbilityBase ability)
+		{
+			DeathHeadController controller = GameDirector.instance.PlayerList.FirstOrDefault(x => x.steamID == steamID)?.playerDeathHead?.GetComponent<DeathHeadController>();
+			controller?.abilityEnergyHandler.DecreaseEnergy(ability.EnergyCost);
+
+			if (SemiFunc.IsMultiplayer())
+				photonView.RPC(nameof(AbilityUsedRPC), RpcTarget.All, steamID, ability.AbilityName);
+			else
+				AbilityUsedRPC(steamID, ability.AbilityName);
+		}
+
+		[PunRPC]
+		internal void AbilityUsedRPC(string steamID, string abilityName)
+		{
+			if (PlayerAvatar.instance.steamID != steamID)
+				return;
+
+			AbilityBase ability = DHHAbilityManager.abilities.FirstOrDefault(x => x.AbilityName == abilityName);
+			ability?.m_AbilityUsedLocal.Invoke(ability);
+		}
+
+		/// <summary>
+		/// Places the attic shelves, whose item volumes the add-on's items use, in the shop.
+		/// </summary>
+		internal void LoadShopAtticShelves()
+		{
+			if (!SemiFunc.RunIsShop() || !DHHConfigManager.itemsAppearInShop.Value || DHHShopManager.shopAtticShelvesPrefab == null || DHHShopManager.shopAtticShelves != null)
+				return;
+
+			DHHShopManager.shopAtticShelves = Instantiate(DHHShopManager.shopAtticShelvesPrefab);
 		}
 	}
 }
