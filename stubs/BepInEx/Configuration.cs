@@ -121,7 +121,6 @@ namespace BepInEx.Configuration
                 }
                 if (entry.Description != null) lines.Insert(++header, $"# {entry.Description.Description}");
                 lines.Insert(header + 1, line);
-                present = null;
                 File.WriteAllLines(ConfigFilePath, lines);
                 present = Read();
             }
