@@ -63,13 +63,15 @@ public class ItemBattery : MonoBehaviour
     /// <summary>Stand-in only: how often the look-at routine ran.</summary>
     public int lookedAt;
 
+    /// <summary>Stand-in only: an active battery looks at its holder, and an empty one switches off.</summary>
     public void Update()
     {
         if (batteryActive)
         {
-            if (batteryLifeInt > 0)
+            BatteryLookAt();
+            if (batteryLifeInt <= 0)
             {
-                BatteryLookAt();
+                batteryActive = false;
             }
         }
     }

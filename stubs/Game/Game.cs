@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using Photon.Pun;
 using UnityEngine;
 
-public enum InputKey { Jump, JUMP = Jump, Crouch, CROUCH = Crouch, CROUCH_TOGGLE, Interact, INTERACT = Interact, Grab, INVENTORY1, INVENTORY2, INVENTORY3, Inventory1 = INVENTORY1 }
+public enum InputKey { Jump = 1, JUMP = Jump, Crouch, CROUCH = Crouch, CROUCH_TOGGLE, Interact, INTERACT = Interact, Grab, INVENTORY1, INVENTORY2, INVENTORY3, Inventory1 = INVENTORY1 }
 
 public static class SemiFunc
 {

@@ -71,8 +71,35 @@ public class SpectateCamera : MonoBehaviour
     protected void Awake() => instance = this;
     public bool CheckState(State state) => currentState == state;
     public void LateUpdate() { }
-    public void StateNormal() { }
-    public void PlayerSwitch(bool _next = true) { }
+    /// <summary>Stand-in only: keeps the camera above the floor, and the jump key switches to another player.</summary>
+    public void StateNormal()
+    {
+        if (transform.position.y < 0f)
+        {
+            transform.position = new Vector3(transform.position.x, 0f, transform.position.z);
+        }
+        if (SemiFunc.InputDown(InputKey.Jump))
+        {
+            PlayerSwitch();
+        }
+    }
+
+    /// <summary>Stand-in only: spectates the next (or previous) player who is not disabled.</summary>
+    public void PlayerSwitch(bool _next = true)
+    {
+        List<PlayerAvatar> players = GameDirector.instance.PlayerList;
+        int index = players.IndexOf(player);
+        for (int i = 0; i < players.Count; i++)
+        {
+            index = (index + (_next ? 1 : players.Count - 1)) % players.Count;
+            PlayerAvatar candidate = players[index];
+            if (!candidate.isDisabled)
+            {
+                player = candidate;
+                return;
+            }
+        }
+    }
 }
 
 public class PhysGrabber : MonoBehaviourPun
@@ -112,11 +139,19 @@ public class PhysGrabObjectImpactDetector : MonoBehaviourPun
     public Vector3 contactPoint;
     public float enemyInteractionTimer;
     public Vector3 previousPreviousVelocityRaw;
+    private Vector3 previousVelocityRaw;
     protected void Awake()
     {
         physGrabObject = GetComponent<PhysGrabObject>();
         rb = GetComponent<Rigidbody>();
     }
+    /// <summary>Stand-in only: keeps the velocity of two steps ago and where the object last touched something.</summary>
+    protected void FixedUpdate()
+    {
+        previousPreviousVelocityRaw = previousVelocityRaw;
+        previousVelocityRaw = rb.velocity;
+    }
+    protected void OnCollisionStay(Collision collision) => contactPoint = transform.position;
     [PunRPC]
     public void ImpactEffectRPC(Vector3 position) { }
 }

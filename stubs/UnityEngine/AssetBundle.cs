@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine's AssetBundle. A bundle here is a plain text file: one line an object,
 // "asset path | object path in the prefab (. for its root) | type, assembly | field=value ...", or
-// "asset path | type, assembly" for a material, an Item or a ScriptableObject. A field's value is a number,
+// "asset path | type, assembly | field=value ..." for a material, an Item or a ScriptableObject. A field's value is a number,
 // a word, or the path of an object in the same prefab, whose component of the field's type it takes.
 using System;
 using System.Collections.Generic;
@@ -18,15 +18,16 @@ namespace UnityEngine
         {
             if (!File.Exists(path)) return null;
             var bundle = new AssetBundle();
-            var fields = new List<(GameObject root, Component component, string assignment)>();
+            var fields = new List<(GameObject root, Object component, string assignment)>();
             foreach (string line in File.ReadAllLines(path).Where(l => l.Trim().Length > 0 && !l.TrimStart().StartsWith("#")))
             {
                 string[] parts = line.Split('|').Select(p => p.Trim()).ToArray();
-                if (parts.Length == 2)
+                if (parts[1].Contains(","))
                 {
                     var asset = (Object)Activator.CreateInstance(Type.GetType(parts[1], true), true);
                     asset.name = Path.GetFileNameWithoutExtension(parts[0]);
                     bundle.assets[parts[0]] = asset;
+                    foreach (string assignment in parts.Skip(2)) fields.Add((null, asset, assignment));
                     continue;
                 }
                 if (!bundle.assets.TryGetValue(parts[0], out Object found))

@@ -93,6 +93,13 @@ namespace Stubs
             Time.fixedTime += Time.fixedDeltaTime;
         }
 
+        /// <summary>A new scene: destroys every root object but those kept by DontDestroyOnLoad or HideFlags.</summary>
+        public static void LoadScene()
+        {
+            foreach (GameObject g in objects.Where(g => g.transform.parent is null && (g.hideFlags & HideFlags.DontSave) != HideFlags.DontSave).ToList())
+                UnityEngine.Object.Destroy(g);
+        }
+
         /// <summary>Destroys every object and clears time, as a new scene (used between tests).</summary>
         public static void Reset()
         {

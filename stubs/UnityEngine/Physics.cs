@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine's physics (Rigidbody, Collider, Collision, Physics, LayerMask, ForceMode):
 // plain rigid bodies moved under gravity, forces and impulses each fixed step, resting on a flat floor at
-// y = 0 (while Physics.floor is on), which sends OnCollisionEnter/Stay/Exit and which Raycast down hits.
+// y = 0 (while Physics.floor is on), which Raycast down hits; touching the floor or another object's collider
+// (spheres of their radius) sends OnCollisionEnter/Stay/Exit, and a body is kept out of what it touches.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -59,7 +60,7 @@ namespace UnityEngine
         public bool isKinematic;
         public bool detectCollisions = true;
         public float sleepThreshold = 0.005f;
-        internal bool touchingFloor;
+        internal readonly HashSet<Collider> touching = new HashSet<Collider>();
 
         public Vector3 position { get => transform.position; set => transform.position = value; }
         public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
@@ -120,18 +121,27 @@ namespace UnityEngine
                 float angle = rb.angularVelocity.magnitude * dt * Mathf.Rad2Deg;
                 if (angle > 0) rb.transform.rotation = Quaternion.AngleAxis(angle, rb.angularVelocity) * rb.transform.rotation;
                 float radius = rb.GetComponent<Collider>()?.radius ?? 0f;
-                bool touching = floor && rb.transform.position.y - radius <= 0.001f;
-                if (touching)
+                var now = new HashSet<Collider>();
+                if (floor && rb.transform.position.y - radius <= 0.001f)
                 {
+                    now.Add(FloorCollider);
                     Vector3 p = rb.transform.position;
                     rb.transform.position = new Vector3(p.x, radius, p.z);
                     if (rb.velocity.y < 0) rb.velocity = new Vector3(rb.velocity.x * 0.9f, 0, rb.velocity.z * 0.9f);
                 }
-                var collision = new Collision { collider = FloorCollider, relativeVelocity = rb.velocity };
-                if (touching && !rb.touchingFloor) Send(rb, "OnCollisionEnter", collision);
-                if (touching) Send(rb, "OnCollisionStay", collision);
-                if (!touching && rb.touchingFloor) Send(rb, "OnCollisionExit", collision);
-                rb.touchingFloor = touching;
+                foreach (Collider other in Object.FindObjectsOfType<Collider>().Where(c => c.enabled && !c.isTrigger && c.attachedRigidbody != rb && c.gameObject != floorObject))
+                {
+                    Vector3 apart = rb.transform.position - other.transform.position;
+                    if (apart.magnitude >= radius + other.radius) continue;
+                    now.Add(other);
+                    rb.transform.position = other.transform.position + apart.normalized * (radius + other.radius);
+                    if (Vector3.Dot(rb.velocity, apart) < 0) rb.velocity = Vector3.ProjectOnPlane(rb.velocity, apart.normalized);
+                }
+                foreach (Collider c in now.Where(c => !rb.touching.Contains(c))) Send(rb, "OnCollisionEnter", new Collision { collider = c, relativeVelocity = rb.velocity });
+                foreach (Collider c in now) Send(rb, "OnCollisionStay", new Collision { collider = c, relativeVelocity = rb.velocity });
+                foreach (Collider c in rb.touching.Where(c => !now.Contains(c)).ToList()) Send(rb, "OnCollisionExit", new Collision { collider = c, relativeVelocity = rb.velocity });
+                rb.touching.Clear();
+                rb.touching.UnionWith(now);
             }
         }
 

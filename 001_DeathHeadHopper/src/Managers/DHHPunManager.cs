@@ -103,6 +103,25 @@ namespace DeathHeadHopper.Managers
 		}
 
 		/// <summary>
+		/// Raises that player's head charge or head power level by one on every client.
+		/// </summary>
+		internal void UpgradeHead(string steamID, bool headCharge)
+		{
+			if (SemiFunc.IsMultiplayer())
+				photonView.RPC(nameof(UpgradeHeadRPC), RpcTarget.All, steamID, headCharge);
+			else
+				UpgradeHeadRPC(steamID, headCharge);
+		}
+
+		[PunRPC]
+		internal void UpgradeHeadRPC(string steamID, bool headCharge)
+		{
+			var levels = headCharge ? DHHStatsManager.instance.headChargeUpgrades : DHHStatsManager.instance.headPowerUpgrades;
+			levels.TryGetValue(steamID, out int level);
+			DHHStatsManager.instance.SetUpgrade(levels, steamID, level + 1);
+		}
+
+		/// <summary>
 		/// Places the attic shelves, whose item volumes the add-on's items use, in the shop.
 		/// </summary>
 		internal void LoadShopAtticShelves()
