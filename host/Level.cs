@@ -1,6 +1,7 @@
 // Host example, the game's part: builds a plain level from the stand-in game classes, calls the game's
 // methods in the game's order, and plays the game's events and key presses that the commands name.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using DeathHeadHopper.DeathHead;
 using DeathHeadHopper.Items;
@@ -152,8 +153,10 @@ public static class Level
     /// <summary>Presses keys (and movement: forward, back, left, right) together for one frame, then releases them.</summary>
     public static bool Press(string[] words)
     {
-        var keys = words.Where(w => Enum.TryParse(w, false, out InputKey _)).Select(Enum.Parse<InputKey>).ToList();
-        var moves = words.Where(w => !Enum.TryParse(w, false, out InputKey _)).ToList();
+        var keys = new List<InputKey>();
+        var moves = new List<string>();
+        foreach (string word in words)
+            if (Enum.TryParse(word, false, out InputKey key)) keys.Add(key); else moves.Add(word);
         if (moves.Any(m => !new[] { "forward", "back", "left", "right" }.Contains(m)))
             return false;
         SemiFunc.movementY = moves.Contains("forward") ? 1f : moves.Contains("back") ? -1f : 0f;

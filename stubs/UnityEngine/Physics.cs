@@ -137,16 +137,17 @@ namespace UnityEngine
                     rb.transform.position = other.transform.position + apart.normalized * (radius + other.radius);
                     if (Vector3.Dot(rb.velocity, apart) < 0) rb.velocity = Vector3.ProjectOnPlane(rb.velocity, apart.normalized);
                 }
-                foreach (Collider c in now.Where(c => !rb.touching.Contains(c))) Send(rb, "OnCollisionEnter", new Collision { collider = c, relativeVelocity = rb.velocity });
-                foreach (Collider c in now) Send(rb, "OnCollisionStay", new Collision { collider = c, relativeVelocity = rb.velocity });
-                foreach (Collider c in rb.touching.Where(c => !now.Contains(c)).ToList()) Send(rb, "OnCollisionExit", new Collision { collider = c, relativeVelocity = rb.velocity });
+                foreach (Collider c in now.Where(c => !rb.touching.Contains(c))) Send(rb, "OnCollisionEnter", c);
+                foreach (Collider c in now) Send(rb, "OnCollisionStay", c);
+                foreach (Collider c in rb.touching.Where(c => !now.Contains(c)).ToList()) Send(rb, "OnCollisionExit", c);
                 rb.touching.Clear();
                 rb.touching.UnionWith(now);
             }
         }
 
-        private static void Send(Rigidbody rb, string message, Collision collision)
+        private static void Send(Rigidbody rb, string message, Collider collider)
         {
+            var collision = new Collision { collider = collider, relativeVelocity = rb.velocity };
             foreach (MonoBehaviour b in rb.GetComponents<MonoBehaviour>().Where(b => b.enabled)) Stubs.Engine.Call(b, message, collision);
         }
 
