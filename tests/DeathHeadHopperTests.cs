@@ -4,9 +4,11 @@ using DeathHeadHopper.DeathHead;
 using DeathHeadHopper.DeathHead.Handlers;
 using DeathHeadHopper.Helpers;
 using DeathHeadHopper.Managers;
+using DeathHeadHopper.UI;
 using HarmonyLib;
 using Photon.Pun;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 public class DeathHeadHopperTests
@@ -123,5 +125,85 @@ public class DeathHeadHopperTests
         Level.Press(new[] { "CROUCH" });
         Assert.True(Level.Controller.rb.velocity.y > 1f);
         Assert.Equal(0f, Level.Controller.rb.velocity.z, 2);
+    }
+
+    private static ChargeHandler ChargeAtTheEnemy(EnemyType type = EnemyType.Medium)
+    {
+        Level.enemy.Type = type;
+        Level.Event("upgrade", "charge");
+        Game.Die();
+        Level.Press(new[] { "INVENTORY1" });
+        Assert.Equal(ChargeHandler.ChargeState.Windup, Level.Controller.chargeHandler.State);
+        Level.Step(150);
+        return Level.Controller.chargeHandler;
+    }
+
+    [Fact]
+    public void ChargeWindsUpLaunchesSpendsEnergyStartsTheCooldownAndStunsTheEnemy()
+    {
+        Game.Start();
+        ChargeHandler charge = ChargeAtTheEnemy();
+        Assert.Equal(60f, Level.Controller.abilityEnergyHandler.Energy);
+        Assert.Contains(Object.FindObjectsOfType<AbilityCooldown>(), c => c.GetComponent<Image>().fillAmount < 1f);
+        Assert.Equal(6f, Level.enemy.StateStunned.stunTimer);
+        Assert.Equal(ChargeHandler.ChargeState.None, charge.State);
+    }
+
+    [Theory]
+    [InlineData(EnemyType.Heavy, 4.5f)]
+    [InlineData(EnemyType.VeryHeavy, 3f)]
+    public void HeavierEnemiesAreStunnedShorter(EnemyType type, float stun)
+    {
+        Game.Start();
+        ChargeAtTheEnemy(type);
+        Assert.Equal(stun, Level.enemy.StateStunned.stunTimer);
+    }
+
+    [Fact]
+    public void ChargeIsRefusedAtLevelZeroOrWithoutEnergy()
+    {
+        Game.Start();
+        Game.Die();
+        ChargeHandler charge = Level.Controller.chargeHandler;
+        charge.ChargeWindup(Vector3.forward);
+        Assert.Equal(ChargeHandler.ChargeState.None, charge.State);
+        Level.Event("upgrade", "charge");
+        Level.Controller.abilityEnergyHandler.DecreaseEnergy(70f);
+        charge.ChargeWindup(Vector3.forward);
+        Assert.Equal(ChargeHandler.ChargeState.None, charge.State);
+    }
+
+    [Fact]
+    public void JumpCancelsTheWindupButNotTheCharge()
+    {
+        Game.Start();
+        Level.enemy.gameObject.SetActive(false);
+        Level.Event("upgrade", "charge");
+        Game.Die();
+        ChargeHandler charge = Level.Controller.chargeHandler;
+        Level.Press(new[] { "INVENTORY1" });
+        Level.Press(new[] { "JUMP" });
+        Assert.Equal(ChargeHandler.ChargeState.None, charge.State);
+        Level.Press(new[] { "INVENTORY1" });
+        Level.Step(150);
+        charge.CancelCharge();
+        Assert.Equal(ChargeHandler.ChargeState.Charging, charge.State);
+    }
+
+    [Fact]
+    public void ChargeEndsAfterMoreThanItsMaxBounces()
+    {
+        Game.Start();
+        Level.enemy.gameObject.SetActive(false);
+        ChargeHandler charge = ChargeAtTheEnemy();
+        var wall = new Collision();
+        typeof(Collision).GetProperty(nameof(Collision.collider)).SetValue(wall, Level.cart.GetComponent<Collider>());
+        for (int bounce = 1; bounce <= 4; bounce++)
+        {
+            Assert.Equal(ChargeHandler.ChargeState.Charging, charge.State);
+            Stubs.Engine.Call(charge, "OnCollisionExit", wall);
+            Level.Step(10);
+        }
+        Assert.Equal(ChargeHandler.ChargeState.None, charge.State);
     }
 }
