@@ -62,7 +62,7 @@ namespace DeathHeadHopper.DeathHead.Handlers
             }
             else
             {
-                phaseAccelerationMultiplier *= -phaseAcceleration * phaseSlowdown;
+                phaseAccelerationMultiplier *= phaseAcceleration * phaseSlowdown;
             }
 
         }
