@@ -127,6 +127,33 @@ public class DeathHeadHopperTests
         Assert.Equal(0f, Level.Controller.rb.velocity.z, 2);
     }
 
+    [Fact]
+    public void JumpIsBufferedBrieflyAndJumpAndHopHoldEachOtherOff()
+    {
+        Game.Start();
+        Game.Die();
+        DeathHeadController head = Level.Controller;
+        head.rb.mass = 1000f;
+        int jumps = 0, hops = 0;
+        head.m_HeadJumpEvent.AddListener(() => jumps++);
+        head.m_HeadHopEvent.AddListener(() => hops++);
+        head.jumpHandler.JumpHead(Vector3.forward);
+        Level.Step(1);
+        head.hopHandler.HopRealign(Vector3.forward, Vector3.zero);
+        head.jumpHandler.JumpHead(Vector3.forward);
+        Level.Step(50);
+        Assert.Equal((1, 0), (jumps, hops));
+        head.hopHandler.HopRealign(Vector3.forward, Vector3.zero);
+        head.jumpHandler.JumpHead(Vector3.forward);
+        Level.Step(20);
+        Assert.Equal((1, 1), (jumps, hops));
+        Level.Step(14);
+        Assert.Equal(1, jumps);
+        head.jumpHandler.JumpHead(Vector3.forward);
+        Level.Step(1);
+        Assert.Equal(2, jumps);
+    }
+
     private static ChargeHandler ChargeAtTheEnemy(EnemyType type = EnemyType.Medium)
     {
         Level.enemy.Type = type;
@@ -205,5 +232,45 @@ public class DeathHeadHopperTests
             Level.Step(10);
         }
         Assert.Equal(ChargeHandler.ChargeState.None, charge.State);
+    }
+
+    [Fact]
+    public void AnchorTethersTheHeadAfterExtractionPullsItBackAndBreaksWhenCarriedOff()
+    {
+        Game.Start();
+        Game.Die();
+        Assert.False(Level.Controller.anchorHandler.isAnchored);
+        Level.Event("extract", null);
+        Assert.True(Level.Controller.anchorHandler.isAnchored);
+        Level.Head.physGrabObject.Teleport(new Vector3(12f, 0.25f, 0f), Quaternion.identity);
+        Level.Step(5);
+        Assert.True(Level.Controller.rb.velocity.x < 0f);
+        Level.Event("grab", null);
+        Level.Step(30);
+        Assert.False(Level.Controller.anchorHandler.isAnchored);
+    }
+
+    [Fact]
+    public void AHeadAnchoredToACartIsPhasedBackBesideItWhenTheCartIsPulledAway()
+    {
+        Game.Start();
+        Game.Die();
+        Level.Event("cart", null);
+        Level.Step(30);
+        Level.Event("extract", null);
+        Level.Event("cart", "20");
+        Level.Step(240);
+        Assert.True(Vector3.Distance(Level.Head.transform.position, Level.cart.transform.position) < 1f);
+    }
+
+    [Theory]
+    [InlineData("Always", null, true)]
+    [InlineData("Never", "extract", false)]
+    public void AnchorModeDecidesWhenTheHeadIsTethered(string mode, string extract, bool anchored)
+    {
+        Game.Start(config: $"[Host Client Config]\nAnchorMode = {mode}\n");
+        Game.Die();
+        if (extract != null) Level.Event(extract, null);
+        Assert.Equal(anchored, Level.Controller.anchorHandler.isAnchored);
     }
 }
