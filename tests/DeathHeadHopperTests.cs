@@ -273,4 +273,55 @@ public class DeathHeadHopperTests
         if (extract != null) Level.Event(extract, null);
         Assert.Equal(anchored, Level.Controller.anchorHandler.isAnchored);
     }
+
+    [Fact]
+    public void AnAnchoredHeadInTheTruckWaitsToBeCarriedInMouseTalksAndIsRescuedFromAFall()
+    {
+        Game.Start();
+        Game.Die();
+        Level.Event("extract", null);
+        Level.Event("truck", null);
+        Level.Step(5);
+        Assert.Equal(0.4f, Level.Head.inTruckReviveTimer);
+        AudioHandler audio = Level.Controller.audioHandler;
+        Assert.True(audio.mouseTalkSound1.timesPlayed + audio.mouseTalkSound2.timesPlayed > 0);
+        Level.Head.inTruckReviveTimer = 0f;
+        Level.Event("grab", null);
+        Level.Step(5);
+        Assert.Equal(0f, Level.Head.inTruckReviveTimer);
+        Level.Event("release", null);
+        Level.Head.transform.position = new Vector3(5f, -60f, 5f);
+        Level.Controller.FixDeathHeadTpWhenOutsideRoom();
+        Assert.Equal(TruckSafetySpawnPoint.instance.transform.position, Level.Head.transform.position);
+        Assert.False(Level.Controller.anchorHandler.isAnchored);
+    }
+
+    [Fact]
+    public void ATeammatesHeadInTheTruckShowsTheDiscoverEffectOnce()
+    {
+        Game.Start();
+        Level.teammate.isDisabled = true;
+        Level.teammate.playerDeathHead.triggered = true;
+        Level.teammate.playerDeathHead.roomVolumeCheck.inTruck = true;
+        Level.player.localCameraPosition = Level.teammate.transform.position + new Vector3(0f, 1.5f, 3f);
+        Level.Event("extract", null);
+        Level.Step(10);
+        Assert.Equal(1, ValuableDiscover.instance.created);
+    }
+
+    [Fact]
+    public void WithoutAnchorsTheTruckRevivesAHeadOnAGrabbedCart()
+    {
+        Game.Start(config: "[Host Client Config]\nAnchorMode = Never\n");
+        Game.Die();
+        DeathHeadController head = Level.Controller;
+        Level.Event("truck", null);
+        Level.Step(5);
+        Assert.False(head.ShouldReviveInTruck());
+        Level.Event("cart", null);
+        Level.Step(10);
+        Level.cart.physGrabObject.grabbed = true;
+        Level.Step(5);
+        Assert.True(head.ShouldReviveInTruck());
+    }
 }
