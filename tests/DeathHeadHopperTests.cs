@@ -324,4 +324,90 @@ public class DeathHeadHopperTests
         Level.Step(5);
         Assert.True(head.ShouldReviveInTruck());
     }
+
+    [Fact]
+    public void AbilityHudShowsTheChargeSlotAndEasedEnergyOnlyWhileOnesOwnHeadIsSpectated()
+    {
+        Game.Start();
+        Level.Event("upgrade", "charge");
+        Assert.EndsWith("slot 1 Charge LV. 1 cost 40", Level.State());
+        Assert.False(AbilityUI.instance.shown);
+        Game.Die();
+        Assert.True(AbilityUI.instance.shown && AbilityEnergyUI.instance.shown);
+        Level.Step(30);
+        Assert.Equal("100", AbilityEnergyUI.instance.textCurrent.text);
+        Level.Controller.abilityEnergyHandler.DecreaseEnergy(40f);
+        Level.Step(1);
+        Assert.True(float.Parse(AbilityEnergyUI.instance.textCurrent.text) > 60f);
+        Level.Step(60);
+        Assert.Equal("60", AbilityEnergyUI.instance.textCurrent.text);
+        SpectateCamera.instance.player = Level.teammate;
+        Level.Step(2);
+        Assert.False(AbilityUI.instance.shown);
+    }
+
+    [Theory]
+    [InlineData("True", 3)]
+    [InlineData("False", 0)]
+    public void TheShopOffersThePluginsItemsOnAtticShelvesOnlyWhenItemsAppearInShop(string itemsAppearInShop, int items)
+    {
+        Game.Start("Shop", $"[Host Client Config]\nItemsAppearInShop = {itemsAppearInShop}\n");
+        Assert.Equal(items, ShopManager.instance.potentialItems.Count(DHHAssetManager.shopItems.ContainsValue));
+        Assert.Equal(items, ShopManager.instance.itemVolumes.Count);
+        Assert.NotNull(Object.FindObjectOfType<SemiIconMaker>().iconCamera.targetTexture);
+    }
+
+    [Fact]
+    public void ItemSetupAddsThePluginsItemsInMultiplayerAndRemovesThemInSinglePlayer()
+    {
+        Game.Start();
+        PhotonNetwork.SetRoom(2);
+        LevelGenerator.Instance.ItemSetup();
+        Assert.Equal(3, DHHAssetManager.shopItems.Keys.Count(StatsManager.instance.itemDictionary.ContainsKey));
+        PhotonNetwork.SetRoom(0);
+        LevelGenerator.Instance.ItemSetup();
+        Assert.DoesNotContain(DHHAssetManager.shopItems.Keys, StatsManager.instance.itemDictionary.ContainsKey);
+    }
+
+    [Fact]
+    public void TheHeadChargerDrainsItsBatteryIntoTheHeadsEnergyWithoutLookAtOrLifeCheck()
+    {
+        Game.Start();
+        Game.Die();
+        Level.Controller.abilityEnergyHandler.DecreaseEnergy(50f);
+        var charger = Object.Instantiate(DHHAssetManager.shopItems["Item Head Charger"].prefab).GetComponent<ItemBattery>();
+        charger.batteryLifeInt = 0;
+        Level.Step(600);
+        Assert.Equal(100f, Level.Controller.abilityEnergyHandler.Energy);
+        Assert.Equal(50f, charger.batteryLife);
+        Assert.True(charger.batteryActive);
+        Assert.Equal(0, charger.lookedAt);
+    }
+
+    [Fact]
+    public void UpgradeItemsRaiseTheLevelsOfThePlayerWhoUsesThemOnEveryClient()
+    {
+        Game.Start();
+        PhotonNetwork.SetRoom(2);
+        int localUpgrades = 0;
+        DHHStatsManager.instance.m_LocalPlayerUpgrade.AddListener(() => localUpgrades++);
+        float jumpForce = Level.Controller.jumpHandler.JumpForce;
+        Level.Event("upgrade", "power");
+        Assert.Equal(1, DHHStatsManager.GetHeadPowerUpgrade(Level.player.steamID));
+        Assert.True(Level.Controller.jumpHandler.JumpForce > jumpForce);
+        Assert.Equal(120f, Level.Controller.abilityEnergyHandler.EnergyMax);
+        Assert.Equal(10f, Level.Controller.anchorHandler.AnchorRadius);
+        DHHAssetManager.shopItems["Item Upgrade Head Charge"].prefab.GetComponent<DeathHeadHopper.Items.DHHItemUpgrade>().Upgrade(Level.teammate);
+        Assert.Equal(1, DHHStatsManager.GetHeadChargeUpgrade(Level.teammate.steamID));
+        Assert.Equal(0, DHHStatsManager.GetHeadChargeUpgrade(Level.player.steamID));
+        Assert.Equal(1, localUpgrades);
+    }
+
+    [Fact]
+    public void StatsRiseByTheIncreaseAndPastTheFirstLevelsByLessEachLevel()
+    {
+        Assert.Equal(8f, DHHFunc.StatWithDiminishingReturns(8f, 2f, 0, 10, 0.9f));
+        Assert.Equal(28f, DHHFunc.StatWithDiminishingReturns(8f, 2f, 10, 10, 0.9f));
+        Assert.Equal(31.42f, DHHFunc.StatWithDiminishingReturns(8f, 2f, 12, 10, 0.9f), 3);
+    }
 }
