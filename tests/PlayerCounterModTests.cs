@@ -43,4 +43,18 @@ public class PlayerCounterModTests
         Stubs.Engine.Frame();
         Assert.Equal("Not in a lobby", Object.FindObjectsOfType<UnityEngine.UI.Text>().Single().text);
     }
+
+    [Fact]
+    public void AnUnreadableConfigIsLoggedAsAReadError()
+    {
+        string folder = Directory.CreateTempSubdirectory().FullName;
+        string config = Path.Combine(folder, "modmaker.MorePlayers.cfg");
+        File.WriteAllText(config, "MaxPlayers = 10\n");
+        using (new FileStream(config, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+        {
+            BepInEx.Paths.ConfigPath = folder;
+            string log = Game.Log(() => new GameObject("PlayerCounterMod").AddComponent<PlayerCounterMod>());
+            Assert.Contains("Error reading modmaker.MorePlayers.cfg", log);
+        }
+    }
 }
