@@ -229,6 +229,9 @@ public static class Level
                 if (!item) return false;
                 UnityEngine.Object.Instantiate(item).Upgrade(player);
                 break;
+            case "charger":
+                UnityEngine.Object.Instantiate(DHHAssetManager.shopItems["Item Head Charger"].prefab);
+                break;
             case "room":
                 PhotonNetwork.SetRoom(int.TryParse(argument, out int players) ? players : 1);
                 break;
