@@ -48,7 +48,7 @@ public static class Level
         Add<TrapTV>("Trap TV");
         Add<ValuableDiscover>("Valuable Discover");
         Add<RoundDirector>("Round Director").extractionPoints = 1;
-        Add<TruckSafetySpawnPoint>("Truck Safety Spawn", new Vector3(0f, 1f, -20f));
+        Add<TruckSafetySpawnPoint>("Truck Safety Spawn", new Vector3(0f, 1f, -8f));
         var extraction = Add<ExtractionPoint>("Extraction Point", new Vector3(10f, 0f, 10f));
         extraction.safetySpawn = Child("Safety Spawn", new Vector3(10f, 1f, 8f), extraction.transform);
         Add<Camera>("Main Camera", new Vector3(0f, 1.5f, -3f)).gameObject.tag = "MainCamera";
@@ -56,7 +56,7 @@ public static class Level
         Child("Scanlines", parent: Child("Energy", parent: Child("Game Hud")));
 
         player = Player("Player", "76561190000000001", true, Vector3.zero);
-        teammate = Player("Teammate", "76561190000000002", false, new Vector3(1f, 0f, -20f));
+        teammate = Player("Teammate", "76561190000000002", false, new Vector3(1f, 0f, -8f));
         PlayerAvatar.instance = player;
         Add<PlayerController>("Player Controller").playerAvatarScript = player;
         director.PlayerList.AddRange(new[] { player, teammate });
@@ -105,6 +105,7 @@ public static class Level
         avatar.transform.position = position;
         avatar.steamID = steamID;
         avatar.isLocal = isLocal;
+        avatar.localCameraPosition = position + new Vector3(0f, 1.5f, 0f);
         avatar.spectatePoint = new GameObject("Spectate Point").transform;
         avatar.spectatePoint.SetParent(avatar.transform, false);
         avatar.tumble = avatar.gameObject.AddComponent<PlayerTumble>();
@@ -176,8 +177,17 @@ public static class Level
     /// <summary>Plays one of the game's events; false for an unknown one.</summary>
     public static bool Event(string name, string argument)
     {
+        PlayerDeathHead teammateHead = argument == "teammate" ? teammate.playerDeathHead : null;
         switch (name)
         {
+            case "die" when teammateHead:
+                teammate.isDisabled = teammateHead.triggered = true;
+                teammateHead.physGrabObject.Teleport(teammate.transform.position + Vector3.up, Quaternion.identity);
+                break;
+            case "truck" when teammateHead:
+                teammateHead.physGrabObject.Teleport(TruckSafetySpawnPoint.instance.transform.position, Quaternion.identity);
+                teammateHead.roomVolumeCheck.inTruck = true;
+                break;
             case "die":
                 player.isDisabled = true;
                 Head.triggered = true;
@@ -253,6 +263,6 @@ public static class Level
         var slot = UnityEngine.Object.FindObjectsOfType<AbilitySpot>().FirstOrDefault(s => s.abilitySpotIndex == 0);
         string slot1 = slot?.CurrentAbility == null ? "empty" : $"{slot.CurrentAbility.name} {slot.level.text} cost {slot.energyCost.text}";
         return $"head {Head.transform.position} velocity {c?.rb.velocity} energy {c?.abilityEnergyHandler?.Energy:0.#} " +
-            $"anchored {c?.anchorHandler?.isAnchored} charge {c?.chargeHandler?.State} slot 1 {slot1}";
+            $"anchored {c?.anchorHandler?.isAnchored} charge {c?.chargeHandler?.State} slot 1 {slot1} discovered {ValuableDiscover.instance?.created}";
     }
 }

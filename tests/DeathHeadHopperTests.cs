@@ -300,11 +300,9 @@ public class DeathHeadHopperTests
     public void ATeammatesHeadInTheTruckShowsTheDiscoverEffectOnce()
     {
         Game.Start();
-        Level.teammate.isDisabled = true;
-        Level.teammate.playerDeathHead.triggered = true;
-        Level.teammate.playerDeathHead.roomVolumeCheck.inTruck = true;
-        Level.player.localCameraPosition = Level.teammate.transform.position + new Vector3(0f, 1.5f, 3f);
         Level.Event("extract", null);
+        Level.Event("die", "teammate");
+        Level.Event("truck", "teammate");
         Level.Step(10);
         Assert.Equal(1, ValuableDiscover.instance.created);
     }
@@ -330,7 +328,7 @@ public class DeathHeadHopperTests
     {
         Game.Start();
         Level.Event("upgrade", "charge");
-        Assert.EndsWith("slot 1 Charge LV. 1 cost 40", Level.State());
+        Assert.Contains("slot 1 Charge LV. 1 cost 40", Level.State());
         Assert.False(AbilityUI.instance.shown);
         Game.Die();
         Assert.True(AbilityUI.instance.shown && AbilityEnergyUI.instance.shown);
