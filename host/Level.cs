@@ -263,6 +263,7 @@ public static class Level
         var slot = UnityEngine.Object.FindObjectsOfType<AbilitySpot>().FirstOrDefault(s => s.abilitySpotIndex == 0);
         string slot1 = slot?.CurrentAbility == null ? "empty" : $"{slot.CurrentAbility.name} {slot.level.text} cost {slot.energyCost.text}";
         return $"head {Head.transform.position} velocity {c?.rb.velocity} energy {c?.abilityEnergyHandler?.Energy:0.#} " +
-            $"anchored {c?.anchorHandler?.isAnchored} charge {c?.chargeHandler?.State} slot 1 {slot1} discovered {ValuableDiscover.instance?.created}";
+            $"anchored {c?.anchorHandler?.isAnchored} charge {c?.chargeHandler?.State} slot 1 {slot1} discovered {ValuableDiscover.instance?.created} " +
+            $"shop items {ShopManager.instance?.potentialItems.Count(DHHAssetManager.shopItems.ContainsValue)}";
     }
 }
