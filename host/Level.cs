@@ -177,21 +177,14 @@ public static class Level
     /// <summary>Plays one of the game's events; false for an unknown one.</summary>
     public static bool Event(string name, string argument)
     {
-        PlayerDeathHead teammateHead = argument == "teammate" ? teammate.playerDeathHead : null;
+        PlayerAvatar who = argument == "teammate" ? teammate : player;
+        PlayerDeathHead head = who.playerDeathHead;
         switch (name)
         {
-            case "die" when teammateHead:
-                teammate.isDisabled = teammateHead.triggered = true;
-                teammateHead.physGrabObject.Teleport(teammate.transform.position + Vector3.up, Quaternion.identity);
-                break;
-            case "truck" when teammateHead:
-                teammateHead.physGrabObject.Teleport(TruckSafetySpawnPoint.instance.transform.position, Quaternion.identity);
-                teammateHead.roomVolumeCheck.inTruck = true;
-                break;
             case "die":
-                player.isDisabled = true;
-                Head.triggered = true;
-                Head.physGrabObject.Teleport(player.transform.position + Vector3.up, Quaternion.identity);
+                who.isDisabled = head.triggered = true;
+                head.physGrabObject.Teleport(who.transform.position + Vector3.up, Quaternion.identity);
+                if (who != player) break;
                 SpectateCamera.instance.player = player;
                 SpectateCamera.instance.StateNormal();
                 SpectateCamera.instance.currentState = SpectateCamera.State.Head;
@@ -212,8 +205,8 @@ public static class Level
                 RoundDirector.instance.allExtractionPointsCompleted = true;
                 break;
             case "truck":
-                Head.physGrabObject.Teleport(TruckSafetySpawnPoint.instance.transform.position, Quaternion.identity);
-                Head.roomVolumeCheck.inTruck = true;
+                head.physGrabObject.Teleport(TruckSafetySpawnPoint.instance.transform.position, Quaternion.identity);
+                head.roomVolumeCheck.inTruck = true;
                 break;
             case "cart":
                 if (float.TryParse(argument, out float metres))
