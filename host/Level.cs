@@ -78,7 +78,6 @@ public static class Level
         body.enemy = enemy;
         body.physGrabObject = enemy.gameObject.AddComponent<PhysGrabObject>();
         body.rb = enemy.gameObject.AddComponent<Rigidbody>();
-        body.rb.useGravity = false;
         enemy.gameObject.AddComponent<SphereCollider>().radius = 1f;
 
         director.gameStateLoad();

@@ -166,7 +166,7 @@ public class DeathHeadHopperTests
     }
 
     [Fact]
-    public void ChargeWindsUpLaunchesSpendsEnergyStartsTheCooldownAndStunsTheEnemy()
+    public void ChargeWindsUpLaunchesSpendsEnergyStartsTheCooldownStunsTheEnemyAndCanBeUsedAgain()
     {
         Game.Start();
         ChargeHandler charge = ChargeAtTheEnemy();
@@ -174,6 +174,11 @@ public class DeathHeadHopperTests
         Assert.Contains(Object.FindObjectsOfType<AbilityCooldown>(), c => c.GetComponent<Image>().fillAmount < 1f);
         Assert.Equal(6f, Level.enemy.StateStunned.stunTimer);
         Assert.Equal(ChargeHandler.ChargeState.None, charge.State);
+        Level.Step(400);
+        Level.Press(new[] { "INVENTORY1" });
+        Level.Step(650);
+        Assert.Equal(ChargeHandler.ChargeState.None, charge.State);
+        Assert.Equal(20f, Level.Controller.abilityEnergyHandler.Energy);
     }
 
     [Theory]

@@ -26,6 +26,8 @@ public class EnemyHealth : MonoBehaviour
     /// <summary>Stand-in only: damage taken.</summary>
     public int damageTaken;
     public void ObjectHurtDisable(float time) => objectHurtDisableTimer = time;
+    /// <summary>Stand-in only: the disable timer runs out.</summary>
+    protected void Update() => objectHurtDisableTimer -= Time.deltaTime;
     public void Hurt(int damage, Vector3 direction) => damageTaken += damage;
 }
 

@@ -120,7 +120,14 @@ public class PhysGrabObject : MonoBehaviourPun
     public Vector3 frozenVelocity;
     public bool lightBreakImpulse, mediumBreakImpulse, heavyBreakImpulse;
     public void Teleport(Vector3 position, Quaternion rotation) => transform.SetPositionAndRotation(position, rotation);
-    public void FreezeForces(float duration, Vector3 force, Vector3 torque) => frozen = true;
+    private float frozenUntil;
+    /// <summary>Stand-in only: frozen for the duration given, then thawed.</summary>
+    public void FreezeForces(float duration, Vector3 force, Vector3 torque)
+    {
+        frozen = true;
+        frozenUntil = Time.time + duration;
+        Stubs.Engine.Later(duration, () => frozen = Time.time < frozenUntil);
+    }
 }
 
 public class PhysGrabCart : MonoBehaviourPun
