@@ -244,6 +244,11 @@ public class DeathHeadHopperTests
     {
         Game.Start();
         Game.Die();
+        Level.Event("cart", null);
+        Level.Step(30);
+        Level.Head.physGrabObject.Teleport(new Vector3(0f, 0.25f, 0f), Quaternion.identity);
+        Level.Step(5);
+        Assert.Null(Level.Controller.collisionHandler.collidingCart);
         Assert.False(Level.Controller.anchorHandler.isAnchored);
         Level.Event("extract", null);
         Assert.True(Level.Controller.anchorHandler.isAnchored);

@@ -73,7 +73,7 @@ public class CollisionHandler : MonoBehaviour
 
     protected void OnCollisionExit(Collision collision)
     {
-        activeCollisions.Remove(collision);
+        activeCollisions.RemoveAll(x => x.collider == collision.collider);
         UpdateCollidingCart();
     }
 

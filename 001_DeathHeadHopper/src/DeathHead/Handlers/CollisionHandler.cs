@@ -86,7 +86,7 @@ public class CollisionHandler : MonoBehaviour
 
 	protected void OnCollisionExit(Collision collision)
 	{
-		activeCollisions.Remove(collision);
+		activeCollisions.RemoveAll((Collision x) => x.collider == collision.collider);
 		UpdateCollidingCart();
 	}
 
