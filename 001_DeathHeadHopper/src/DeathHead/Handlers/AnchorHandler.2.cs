@@ -151,7 +151,7 @@ internal class AnchorHandler : MonoBehaviour
 
         bool anchoringEnabled = DHHConfig.anchorMode.Value != AnchorMode.Never &&
                                 (RoundDirector.instance.allExtractionPointsCompleted ||
-                                 DHHConfig.anchorMode.Value == AnchorMode.AfterExtract && SemiFunc.RunIsLevel());
+                                 DHHConfig.anchorMode.Value == AnchorMode.Always && SemiFunc.RunIsLevel());
         bool unAnchored = unAnchorTimer > unAnchorDelay || !controller.deathHead.triggered || !anchoringEnabled;
         if (unAnchored)
         {
