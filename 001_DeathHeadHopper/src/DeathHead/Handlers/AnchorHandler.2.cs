@@ -335,8 +335,6 @@ internal class AnchorHandler : MonoBehaviour
 
     internal void AnchorToCart(PhysGrabCart cart)
     {
-        isAnchored = true;
-
         if (!SemiFunc.IsMultiplayer())
         {
             AnchorToCartRPC(cart);
@@ -344,6 +342,7 @@ internal class AnchorHandler : MonoBehaviour
         }
 
         controller.photonView.RPC("AnchorToCartRPC", RpcTarget.All, cart.photonView.ViewID);
+        isAnchored = true;
     }
 
     [PunRPC]

@@ -353,13 +353,13 @@ internal class AnchorHandler : MonoBehaviour
 
 	internal void AnchorToCart(PhysGrabCart cart)
 	{
-		isAnchored = true;
 		if (!SemiFunc.IsMultiplayer())
 		{
 			AnchorToCartRPC(cart);
 			return;
 		}
 		controller.photonView.RPC("AnchorToCartRPC", RpcTarget.All, cart.photonView.ViewID);
+		isAnchored = true;
 	}
 
 	[PunRPC]
