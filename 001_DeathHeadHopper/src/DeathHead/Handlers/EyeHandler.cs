@@ -114,6 +114,8 @@ public class EyeHandler : MonoBehaviour
 	private void EyeFlicker()
 	{
 		eyeShineLerp = 0f;
+		// A shine that reached 1 left the light inactive; the flicker needs it lit.
+		((Component)deathHead.eyeFlashLight).gameObject.SetActive(true);
 		nextFlickerTimer -= Time.deltaTime;
 		if (nextFlickerTimer <= 0f)
 		{
