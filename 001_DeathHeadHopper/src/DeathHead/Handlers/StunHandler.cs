@@ -79,20 +79,23 @@ namespace DeathHeadHopper.DeathHead.Handlers
             EnemyRigidbody sweptEnemy = null;
             RaycastHit[] hits = rb.SweepTestAll(sweepDirection, 1f, QueryTriggerInteraction.Collide);
 
-            // sweptEnemy ends as the last hit's EnemyRigidbody, or null if that hit has none.
+            // sweptEnemy stops at the collided enemy's hit; otherwise it ends as the last hit's
+            // EnemyRigidbody, or null if that hit has none.
             foreach (var hit in hits)
             {
                 sweptEnemy = hit.transform.GetComponent<EnemyRigidbody>();
+                if (sweptEnemy == enemy) break;
             }
 
             if (!sweptEnemy)
             {
                 // Fallback: a sphere of radius 0.2 at the contact point on the grab-object layer,
-                // again keeping the last collider's result.
+                // again stopping at the collided enemy.
                 Collider[] detectionSphere = Physics.OverlapSphere(impactDetector.contactPoint, 0.2f, SemiFunc.LayerMaskGetPhysGrabObject());
                 foreach (var col in detectionSphere)
                 {
                     sweptEnemy = col.GetComponentInParent<EnemyRigidbody>();
+                    if (sweptEnemy == enemy) break;
                 }
             }
 
