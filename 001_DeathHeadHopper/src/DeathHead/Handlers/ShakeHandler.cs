@@ -36,7 +36,10 @@ namespace DeathHeadHopper.DeathHead.Handlers
             if (!isShaking)
                 return;
             if (shakeTime >= duration)
+            {
                 isShaking = false;
+                return;
+            }
             shakeTime += Time.fixedDeltaTime;
             // An interval of zero fires on every physics step.
             if (Time.fixedTime - lastShakeTime < interval)
