@@ -73,7 +73,7 @@ public class DHHAbilityManager : MonoBehaviour
     protected void Update()
     {
         // When the slots are not ready or the head is inactive, any running ability is cancelled
-        // once and all input is skipped.
+        // once, a held slot is let go and all input is skipped.
         if (!spotsFeched || !DHHFunc.LocalDeathHeadActive())
         {
             if (currentAbilitySpot is not null)
@@ -81,6 +81,7 @@ public class DHHAbilityManager : MonoBehaviour
                 currentAbilitySpot.CurrentAbility?.OnAbilityCancel();
                 currentAbilitySpot = null;
             }
+            currentAbilitySpotDown = null;
             return;
         }
         
