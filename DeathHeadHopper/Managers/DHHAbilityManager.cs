@@ -1,7 +1,7 @@
 /*
  * Maps the three inventory keys to three ability slots and routes down, hold and up presses to the
  * ability equipped in each slot, but only while the local death head is active. Slots arrive one
- * at a time through SetAbilitySpotAtIndex, and only when all three are filled does spotsFeched
+ * at a time through SetAbilitySpotAtIndex, and only when all three are filled does spotsFetched
  * turn on and equipping begin. EquipAbilities runs at that point and again whenever the stats
  * manager signals a local upgrade; it equips or removes the charge ability from the shared static
  * list that the asset manager fills. The manager tracks which slot is held down and which ability
@@ -29,7 +29,7 @@ public class DHHAbilityManager : MonoBehaviour
     internal static DHHAbilityManager instance { get; private set; }
 
     internal const int abilitySlots = 3;
-    internal bool spotsFeched = false;
+    internal bool spotsFetched = false;
 
     private readonly AbilitySpot[] abilitySpots = new AbilitySpot[abilitySlots];
 
@@ -74,7 +74,7 @@ public class DHHAbilityManager : MonoBehaviour
     {
         // When the slots are not ready or the head is inactive, any running ability is cancelled
         // once, a held slot is let go and all input is skipped.
-        if (!spotsFeched || !DHHFunc.LocalDeathHeadActive())
+        if (!spotsFetched || !DHHFunc.LocalDeathHeadActive())
         {
             if (currentAbilitySpot is not null)
             {
@@ -112,7 +112,7 @@ public class DHHAbilityManager : MonoBehaviour
 
     internal void EquipAbilities()
     {
-        if (!spotsFeched)
+        if (!spotsFetched)
         { return; }
         
         // Any charge upgrade level above zero equips charge, and zero or less removes it. Both
@@ -165,7 +165,7 @@ public class DHHAbilityManager : MonoBehaviour
     
     internal bool HasEquippedAbility()
     {
-        if (!spotsFeched)
+        if (!spotsFetched)
         { return false; }
         
         foreach (AbilitySpot abilitySpot in abilitySpots)
@@ -185,12 +185,12 @@ public class DHHAbilityManager : MonoBehaviour
 
         abilitySpots[index] = spot;
         // For example, after spots 0 and 2 arrive the count is 2 and nothing happens. The third
-        // call sets spotsFeched and equips abilities at once.
+        // call sets spotsFetched and equips abilities at once.
         int fetchedCount = abilitySpots.Count(a => a != null);
         if (fetchedCount != 3)
         { return; }
 
-        spotsFeched = true;
+        spotsFetched = true;
         EquipAbilities();
         return;
     }

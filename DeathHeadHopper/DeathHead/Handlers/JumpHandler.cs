@@ -98,7 +98,7 @@ public class JumpHandler : MonoBehaviourPun
 	}
 
 	[PunRPC]
-	internal void HeadJumped(float jumpMultiplier)
+	internal void HeadJumped(float jumpForce)
 	{
 		controller.audioHandler.PlayJumpSound();
 	}

@@ -16,7 +16,7 @@ namespace DeathHeadHopper.DeathHead.Handlers
         private DeathHeadController controller;
         private Rigidbody rb;
 
-        public float phaseMuliplier = 5;
+        public float phaseMultiplier = 5;
         public float phaseSlowdown = 8;
 
         public float phaseAcceleration = 1.01f;
@@ -46,7 +46,7 @@ namespace DeathHeadHopper.DeathHead.Handlers
                 return;
             // Step length for this tick; with the defaults and a 0.02 s step, the first tick moves
             // 5 × 1 × 0.02 = 0.1 units.
-            float fixedDistance = phaseMuliplier * phaseAccelerationMultiplier * Time.fixedDeltaTime;
+            float fixedDistance = phaseMultiplier * phaseAccelerationMultiplier * Time.fixedDeltaTime;
             Vector3 newPosition = Vector3.MoveTowards(transform.position, phaseTarget, fixedDistance);
             rb.MovePosition(newPosition);
             float distance = Vector3.Distance(phaseTarget, transform.position);

@@ -23,7 +23,7 @@ namespace DeathHeadHopper.DeathHead.Handlers
         public float reboundDuration = 3f;
 
         public float defaultReboundForce = 0.1f;
-        public float volicityProductMultiplier = 0.05f;
+        public float velocityProductMultiplier = 0.05f;
         public float reboundYVelocity = 0.08f;
 
         public float maxTotalReboundForce = 7f;
@@ -70,7 +70,7 @@ namespace DeathHeadHopper.DeathHead.Handlers
                     // Example: with the direction along +X and the head moving at 4 along −X, the
                     // dot is 1, velocityInDirection is 4 and the speed is 0.1 + 0.05 × 4 = 0.3.
                     if (rebound.shouldNegateProductVelocity)
-                        reboundSpeed += volicityProductMultiplier * Mathf.Max(0f, velocityInDirection);
+                        reboundSpeed += velocityProductMultiplier * Mathf.Max(0f, velocityInDirection);
                     // Example: moving away at 3 gives a cap of 7 − 3 = 4, so the speed along the
                     // direction cannot pass 7.
                     if (velocityInDirection < 0) // If the velocity is in the opposite direction of the rebound, add the rebound speed, but cap it
