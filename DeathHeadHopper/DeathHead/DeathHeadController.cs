@@ -80,18 +80,18 @@ public class DeathHeadController : MonoBehaviourPun
 		// AddComponent runs each handler's Awake at once, so deathHead must already be set,
 		// because AudioHandler's Awake reads it. Links between handlers, such as AnchorHandler's
 		// use of reboundHandler, wait for Start, by which time every field here is set.
-		collisionHandler = base.gameObject.AddComponent<CollisionHandler>();
-		hopHandler = base.gameObject.AddComponent<HopHandler>();
-		jumpHandler = base.gameObject.AddComponent<JumpHandler>();
-		audioHandler = base.gameObject.AddComponent<AudioHandler>();
-		reboundHandler = base.gameObject.AddComponent<ReboundHandler>();
-		anchorHandler = base.gameObject.AddComponent<AnchorHandler>();
-		eyeHandler = base.gameObject.AddComponent<EyeHandler>();
-		phaseHandler = base.gameObject.AddComponent<PhaseHandler>();
-		effectHandler = base.gameObject.AddComponent<EffectHandler>();
-		shakeHandler = base.gameObject.AddComponent<ShakeHandler>();
-		chargeHandler = base.gameObject.AddComponent<ChargeHandler>();
-		abilityEnergyHandler = base.gameObject.AddComponent<AbilityEnergyHandler>();
+		collisionHandler = gameObject.AddComponent<CollisionHandler>();
+		hopHandler = gameObject.AddComponent<HopHandler>();
+		jumpHandler = gameObject.AddComponent<JumpHandler>();
+		audioHandler = gameObject.AddComponent<AudioHandler>();
+		reboundHandler = gameObject.AddComponent<ReboundHandler>();
+		anchorHandler = gameObject.AddComponent<AnchorHandler>();
+		eyeHandler = gameObject.AddComponent<EyeHandler>();
+		phaseHandler = gameObject.AddComponent<PhaseHandler>();
+		effectHandler = gameObject.AddComponent<EffectHandler>();
+		shakeHandler = gameObject.AddComponent<ShakeHandler>();
+		chargeHandler = gameObject.AddComponent<ChargeHandler>();
+		abilityEnergyHandler = gameObject.AddComponent<AbilityEnergyHandler>();
 	}
 
 	internal void Update()
@@ -114,7 +114,7 @@ public class DeathHeadController : MonoBehaviourPun
 	{
 		if (SemiFunc.IsMasterClientOrSingleplayer() && GameDirector.instance.currentState == GameDirector.gameState.Main)
 		{
-			if (base.transform.position.y < -50f)
+			if (transform.position.y < -50f)
 			{
 				if (RoundDirector.instance.extractionPointActive)
 				{
@@ -230,7 +230,7 @@ public class DeathHeadController : MonoBehaviourPun
 		{
 			if (GameManager.Multiplayer())
 			{
-				base.photonView.RPC("SetSpectated", RpcTarget.Others, true);
+				photonView.RPC("SetSpectated", RpcTarget.Others, true);
 			}
 			SetSpectated(value: true);
 		}
@@ -238,7 +238,7 @@ public class DeathHeadController : MonoBehaviourPun
 		{
 			if (GameManager.Multiplayer())
 			{
-				base.photonView.RPC("SetSpectated", RpcTarget.Others, false);
+				photonView.RPC("SetSpectated", RpcTarget.Others, false);
 			}
 			SetSpectated(value: false);
 		}
@@ -255,7 +255,7 @@ public class DeathHeadController : MonoBehaviourPun
 		{
 			mouseTalkTimer = 0f;
 		}
-		else if ((StandardTruckReviveCondition() || deathHead.roomVolumeCheck.inExtractionPoint) && DHHFunc.ActivePlayerNearestDistance(base.transform.position) < mouseTalkPlayerDistanceRange)
+		else if ((StandardTruckReviveCondition() || deathHead.roomVolumeCheck.inExtractionPoint) && DHHFunc.ActivePlayerNearestDistance(transform.position) < mouseTalkPlayerDistanceRange)
 		{
 			if (mouseTalkTimer < 10f)
 			{

@@ -54,7 +54,7 @@ namespace DeathHeadHopper.UI
                 Hide();
             }
 
-            if (SpectateCamera.instance == (UnityEngine.Object)null || SpectateCamera.instance.player == (UnityEngine.Object)null || SpectateCamera.instance.player.playerDeathHead == (UnityEngine.Object)null
+            if (SpectateCamera.instance == null || SpectateCamera.instance.player == null || SpectateCamera.instance.player.playerDeathHead == null
                 || !SpectateCamera.instance.CheckState(SpectateCamera.State.Head))
             {
                 return;

@@ -30,7 +30,7 @@ public class AbilityEnergyHandler : MonoBehaviourPun
 	/// <summary>
 	/// For example, power level 2 gives 100 + 20 × 2 = 140.
 	/// </summary>
-	public float EnergyMax => baseEnergyMax + energyIncrease * (float)PowerLevel;
+	public float EnergyMax => baseEnergyMax + energyIncrease * PowerLevel;
 
 	protected void Awake()
 	{

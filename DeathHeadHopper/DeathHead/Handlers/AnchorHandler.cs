@@ -106,7 +106,7 @@ internal class AnchorHandler : MonoBehaviour
 		// The pull acts only beyond AnchorRadius and grows with distance, capped at the default
 		// rebound force. For example, radius 8 and distance 12 give 12 / 8 × 0.05 = 0.075 before
 		// the cap.
-		controller.reboundHandler.AddReboundForce(new ReboundHandler.Rebound(() => anchorOrigin - base.transform.position, () => isAnchored && distanceFromAnchor > AnchorRadius, () => Mathf.Min(distanceFromAnchor / AnchorRadius * anchorReboundForce, controller.reboundHandler.defaultReboundForce), shouldNegateProductVelocity: false));
+		controller.reboundHandler.AddReboundForce(new ReboundHandler.Rebound(() => anchorOrigin - transform.position, () => isAnchored && distanceFromAnchor > AnchorRadius, () => Mathf.Min(distanceFromAnchor / AnchorRadius * anchorReboundForce, controller.reboundHandler.defaultReboundForce), shouldNegateProductVelocity: false));
 		controller.eyeHandler.eyeNegativeConditions.Add(() => controller.anchorHandler.anchoredFor > 0.1f && controller.anchorHandler.anchoredFor < 1f);
 		// Past lightThreshold (95%) of the radius the eyes turn negative and flicker, at the same
 		// point where the tether starts to change colour.
@@ -127,7 +127,7 @@ internal class AnchorHandler : MonoBehaviour
 		UpdateUnAnchoringSound();
 		if (isAnchored)
 		{
-			distanceFromAnchor = Vector3.Distance(anchorOrigin, base.transform.position);
+			distanceFromAnchor = Vector3.Distance(anchorOrigin, transform.position);
 			anchoredFor += Time.deltaTime;
 		}
 		else
@@ -258,7 +258,7 @@ internal class AnchorHandler : MonoBehaviour
 	/// </summary>
 	private void UpdateTetherBreaking()
 	{
-		if (!isBreaking || !(anchorTether != null))
+		if (!isBreaking || anchorTether == null)
 		{
 			return;
 		}
@@ -279,7 +279,7 @@ internal class AnchorHandler : MonoBehaviour
 			return;
 		}
 		anchorTether.origin = anchorOrigin;
-		Vector3 point = base.transform.TransformPoint(tetherOffset);
+		Vector3 point = transform.TransformPoint(tetherOffset);
 		anchorTether.point = point;
 		// The value stays 0 up to 95% of the radius and reaches 1 at the edge. For example, at
 		// 97.5% it is (0.975 − 0.95) × 20 = 0.5.
@@ -295,11 +295,11 @@ internal class AnchorHandler : MonoBehaviour
 		if (anchorTether == null)
 		{
 			GameObject obj = new GameObject("HeadAnchorTether");
-			obj.transform.parent = base.transform;
+			obj.transform.parent = transform;
 			anchorTether = obj.AddComponent<Tether>();
 		}
 		anchorTether.gameObject.SetActive(value: true);
-		anchorOrigin = position ?? base.transform.position;
+		anchorOrigin = position ?? transform.position;
 		anchorTether.curveEnabled = true;
 		controller.audioHandler.PlayAnchorAttachSound();
 		RepositionTether();
@@ -313,7 +313,7 @@ internal class AnchorHandler : MonoBehaviour
 	/// </summary>
 	private void DisableTether()
 	{
-		if (!(anchorTether == null))
+		if (anchorTether != null)
 		{
 			if (controller.deathHead.triggered)
 			{
@@ -322,8 +322,8 @@ internal class AnchorHandler : MonoBehaviour
 				controller.shakeHandler.ShakeEffect(shakeMagnitude, shakeDuration, shakeInterval);
 				if (controller.deathHead.playerAvatar.isLocal)
 				{
-					GameDirector.instance.CameraShake.ShakeDistance(cameraShake.x, cameraShake.y, cameraShake.z, base.transform.position, cameraShake.w);
-					GameDirector.instance.CameraImpact.ShakeDistance(cameraImpact.x, cameraImpact.y, cameraImpact.z, base.transform.position, cameraImpact.w);
+					GameDirector.instance.CameraShake.ShakeDistance(cameraShake.x, cameraShake.y, cameraShake.z, transform.position, cameraShake.w);
+					GameDirector.instance.CameraImpact.ShakeDistance(cameraImpact.x, cameraImpact.y, cameraImpact.z, transform.position, cameraImpact.w);
 				}
 			}
 			anchorTether.curveEnabled = false;

@@ -44,7 +44,7 @@ public class AudioHandler : MonoBehaviour
 		// lists.
 		jumpSound = new Sound
 		{
-			Sounds = (base.gameObject.GetComponent<NotValuableObject>().audioPreset.impactMedium.Sounds.Clone() as AudioClip[]),
+			Sounds = (gameObject.GetComponent<NotValuableObject>().audioPreset.impactMedium.Sounds.Clone() as AudioClip[]),
 			Volume = 0.12f,
 			VolumeRandom = 0f,
 			Pitch = 0.8f,
@@ -63,7 +63,7 @@ public class AudioHandler : MonoBehaviour
 		unAnchoringSound = new Sound
 		{
 			Source = CreateAudioSource(),
-			Sounds = (Materials.Instance.MaterialList.FirstOrDefault((MaterialPreset x) => x.Type == Materials.Type.Rug)?.SlideOneShot.Sounds.Clone() as AudioClip[]),
+			Sounds = (Materials.Instance.MaterialList.FirstOrDefault(x => x.Type == Materials.Type.Rug)?.SlideOneShot.Sounds.Clone() as AudioClip[]),
 			Volume = 1f,
 			VolumeRandom = 0f,
 			Pitch = 0.6f,
@@ -121,17 +121,17 @@ public class AudioHandler : MonoBehaviour
 
 	internal void PlayJumpSound()
 	{
-		jumpSound?.Play(base.transform.position);
+		jumpSound?.Play(transform.position);
 	}
 
 	internal void PlayAnchorBreakSound()
 	{
-		anchorBreakSound?.Play(base.transform.position);
+		anchorBreakSound?.Play(transform.position);
 	}
 
 	internal void PlayUnAnchoringSound()
 	{
-		unAnchoringSound?.Play(base.transform.position);
+		unAnchoringSound?.Play(transform.position);
 	}
 
 	internal void StopUnAnchoringSound()
@@ -141,7 +141,7 @@ public class AudioHandler : MonoBehaviour
 
 	internal void PlayAnchorAttachSound()
 	{
-		anchorAttachSound?.Play(base.transform.position);
+		anchorAttachSound?.Play(transform.position);
 	}
 
 	/// <summary>
@@ -156,11 +156,11 @@ public class AudioHandler : MonoBehaviour
 		{
 			if (Random.value > 0.5f)
 			{
-				mouseTalkSound1?.Play(base.transform.position);
+				mouseTalkSound1?.Play(transform.position);
 			}
 			else
 			{
-				mouseTalkSound2?.Play(base.transform.position);
+				mouseTalkSound2?.Play(transform.position);
 			}
 			mouseTalkCooldown = Random.Range(mouseTalkCooldownRange.x, mouseTalkCooldownRange.y);
 		}
@@ -178,7 +178,7 @@ public class AudioHandler : MonoBehaviour
 
 	internal void PlayRechargeSound()
 	{
-		rechargeSound?.Play(base.transform.position);
+		rechargeSound?.Play(transform.position);
 	}
 
 	/// <summary>
@@ -189,7 +189,7 @@ public class AudioHandler : MonoBehaviour
 		if (audioSourceContainer == null)
 		{
 			audioSourceContainer = new GameObject("Death Head Hopper Audio Sources");
-			audioSourceContainer.transform.SetParent(base.transform, worldPositionStays: false);
+			audioSourceContainer.transform.SetParent(transform, worldPositionStays: false);
 		}
 		return audioSourceContainer.AddComponent<AudioSource>();
 	}

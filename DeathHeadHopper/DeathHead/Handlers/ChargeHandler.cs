@@ -65,7 +65,7 @@ public class ChargeHandler : MonoBehaviour
 
 	public float windupTime = 1.8f;
 
-	private ChargeHandler.ChargeState previousState;
+	private ChargeState previousState;
 
 	private float cooldownTimer;
 
@@ -77,7 +77,7 @@ public class ChargeHandler : MonoBehaviour
 
 	private int enemiesHit;
 
-	internal ChargeHandler.ChargeState State { get; private set; }
+	internal ChargeState State { get; private set; }
 
 	/// <summary>
 	/// A level of 0 turns the ability off: FixedUpdate and ChargeWindup both return early.
@@ -92,11 +92,11 @@ public class ChargeHandler : MonoBehaviour
 
 	protected void Awake()
 	{
-		controller = ((Component)this).GetComponent<DeathHeadController>();
-		rb = ((Component)this).GetComponent<Rigidbody>();
-		impactDetector = ((Component)this).GetComponent<PhysGrabObjectImpactDetector>();
-		stunHandler = ((Component)this).gameObject.AddComponent<StunHandler>();
-		Object.Instantiate(ChargeEffects.prefab, ((Component)this).transform);
+		controller = GetComponent<DeathHeadController>();
+		rb = GetComponent<Rigidbody>();
+		impactDetector = GetComponent<PhysGrabObjectImpactDetector>();
+		stunHandler = gameObject.AddComponent<StunHandler>();
+		Object.Instantiate(ChargeEffects.prefab, transform);
 	}
 
 	protected void Update()
@@ -105,7 +105,7 @@ public class ChargeHandler : MonoBehaviour
 		// each new state goes out once.
 		if (SemiFunc.IsMultiplayer() && SemiFunc.IsMasterClient() && State != previousState)
 		{
-			controller.photonView.RPC("SyncChargeStateRPC", RpcTarget.Others, new object[] { State });
+			controller.photonView.RPC("SyncChargeStateRPC", RpcTarget.Others, State);
 			previousState = State;
 		}
 	}
@@ -124,7 +124,7 @@ public class ChargeHandler : MonoBehaviour
 		{
 			cooldownTimer -= Time.fixedDeltaTime;
 		}
-		if (State == ChargeHandler.ChargeState.Charging)
+		if (State == ChargeState.Charging)
 		{
 			// While the object is frozen, steering is skipped and its frozen velocity is kept so
 			// the charge can resume along it after unfreezing.
@@ -132,7 +132,7 @@ public class ChargeHandler : MonoBehaviour
 			{
 				frozenVelocity = impactDetector.physGrabObject.frozenVelocity;
 			}
-			else if ((float)bounceColliders.Count > maxBounces)
+			else if (bounceColliders.Count > maxBounces)
 			{
 				// The check uses greater-than, so with maxBounces 3 the charge ends once a fourth
 				// bounce has been recorded.
@@ -148,18 +148,18 @@ public class ChargeHandler : MonoBehaviour
 				rb.velocity = chargeStrength * vector.normalized;
 				// Turns the head's up axis toward its travel direction at no more than
 				// chargeRotation degrees per second, for example 32 degrees in a 0.02 s step.
-				Quaternion quaternion = Quaternion.FromToRotation(((Component)this).transform.up, rb.velocity) * ((Component)this).transform.rotation;
+				Quaternion quaternion = Quaternion.FromToRotation(transform.up, rb.velocity) * transform.rotation;
 				rb.MoveRotation(Quaternion.RotateTowards(rb.rotation, quaternion, chargeRotation * Time.fixedDeltaTime));
 				chargeTimer += Time.fixedDeltaTime;
 			}
 		}
-		if (State != ChargeHandler.ChargeState.Windup)
+		if (State != ChargeState.Windup)
 		{
 			return;
 		}
 		// Kinematic during windup, so all motion comes from MovePosition and MoveRotation below.
 		rb.isKinematic = true;
-		Quaternion quaternion2 = Quaternion.FromToRotation(((Component)this).transform.up, chargeDirection) * ((Component)this).transform.rotation;
+		Quaternion quaternion2 = Quaternion.FromToRotation(transform.up, chargeDirection) * transform.rotation;
 		rb.MoveRotation(Quaternion.RotateTowards(rb.rotation, quaternion2, windupRotationMultiplier * Time.fixedDeltaTime));
 		Vector3 position = rb.position;
 		// Only magnitudes are compared, so the sign of the accumulated offset does not matter. The
@@ -201,10 +201,10 @@ public class ChargeHandler : MonoBehaviour
 		// A bounce counts only after the first 0.2 s of the charge, at least 0.1 s after the
 		// previous bounce, and only for a layer in the game's should-hit mask. The list is used
 		// purely as a count, so the same collider can appear more than once.
-		if (State == ChargeHandler.ChargeState.Charging && !(chargeTimer <= 0.2f) && !(Time.time - lastBounceTime <= 0.1f))
+		if (State == ChargeState.Charging && chargeTimer > 0.2f && Time.time - lastBounceTime > 0.1f)
 		{
 			int num = 1 << other.gameObject.layer;
-			if ((num & (int)SemiFunc.LayerMaskGetShouldHits()) > 0)
+			if ((num & SemiFunc.LayerMaskGetShouldHits()) > 0)
 			{
 				lastBounceTime = Time.time;
 				bounceColliders.Add(other.collider);
@@ -214,7 +214,7 @@ public class ChargeHandler : MonoBehaviour
 
 	private void StartCharge()
 	{
-		State = ChargeHandler.ChargeState.Charging;
+		State = ChargeState.Charging;
 		rb.isKinematic = false;
 		rb.angularVelocity = Vector3.zero;
 		// This initial impulse sets the direction; later FixedUpdate steps rescale the velocity to
@@ -238,23 +238,23 @@ public class ChargeHandler : MonoBehaviour
 
 	private void EndCharge()
 	{
-		State = ChargeHandler.ChargeState.None;
+		State = ChargeState.None;
 	}
 
 	private void StartWindup()
 	{
 		// A windup can start only from idle with no cooldown left.
-		if (State == ChargeHandler.ChargeState.None && !(cooldownTimer > 0f))
+		if (State == ChargeState.None && cooldownTimer <= 0f)
 		{
 			ResetState();
 			Vector3? groundPointDown = controller.collisionHandler.GetGroundPointDown();
 			// With no ground found, the distance is 0 and the full minGroundOffset lift is used.
 			// For example, at 0.2 units above the ground the target lift is 0.6 - 0.2 = 0.4, and
 			// above 0.6 units it clamps to 0.
-			float num = (groundPointDown.HasValue ? Vector3.Distance(groundPointDown.Value, ((Component)this).transform.position) : 0f);
+			float num = (groundPointDown.HasValue ? Vector3.Distance(groundPointDown.Value, transform.position) : 0f);
 			targetStartOffset = new Vector3(0f, Mathf.Clamp(minGroundOffset - num, 0f, minGroundOffset), 0f);
 			startVelocity = rb.velocity;
-			State = ChargeHandler.ChargeState.Windup;
+			State = ChargeState.Windup;
 		}
 	}
 
@@ -270,9 +270,9 @@ public class ChargeHandler : MonoBehaviour
 		// effect on the next charge.
 		chargeStrength = DHHFunc.StatWithDiminishingReturns(baseStrength, DHHAbilityManager.ChargeAbility.ChargeStrengthIncrease, AbilityLevel, 10, 0.75f);
 		maxBounces = Mathf.FloorToInt(DHHFunc.StatWithDiminishingReturns(baseMaxBounces, DHHAbilityManager.ChargeAbility.MaxBounceIncrease, AbilityLevel, 20, 0.9f));
-		DeathHeadHopper.Logger.LogDebug((object)$"Charge strength: {chargeStrength}");
-		DeathHeadHopper.Logger.LogDebug((object)$"Max bounces: {maxBounces}");
-		DeathHeadHopper.Logger.LogDebug((object)$"Max Enemies Hurt: {MaxEnemiesHurt}");
+		DeathHeadHopper.Logger.LogDebug($"Charge strength: {chargeStrength}");
+		DeathHeadHopper.Logger.LogDebug($"Max bounces: {maxBounces}");
+		DeathHeadHopper.Logger.LogDebug($"Max Enemies Hurt: {MaxEnemiesHurt}");
 	}
 
 	[PunRPC]
@@ -304,15 +304,15 @@ public class ChargeHandler : MonoBehaviour
 	internal void CancelCharge()
 	{
 		// Only a windup can be cancelled; a charge already in progress runs on.
-		if (State == ChargeHandler.ChargeState.Windup)
+		if (State == ChargeState.Windup)
 		{
-			State = ChargeHandler.ChargeState.None;
+			State = ChargeState.None;
 			ResetState();
 		}
 	}
 
 	[PunRPC]
-	internal void SyncChargeStateRPC(ChargeHandler.ChargeState state)
+	internal void SyncChargeStateRPC(ChargeState state)
 	{
 		// Clients just overwrite the state; the charge logic in FixedUpdate runs only on the host.
 		State = state;

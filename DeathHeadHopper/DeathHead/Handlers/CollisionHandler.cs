@@ -35,7 +35,7 @@ public class CollisionHandler : MonoBehaviour
 
 	protected void Awake()
 	{
-		impactDetector = ((Component)this).GetComponent<PhysGrabObjectImpactDetector>();
+		impactDetector = GetComponent<PhysGrabObjectImpactDetector>();
 		// Building the mask here replaces any value set in the inspector.
 		layerMask = LayerMask.GetMask("Default", "PhysGrabObject", "PhysGrabObjectHinge", "PhysGrabObjectCart");
 	}
@@ -86,7 +86,7 @@ public class CollisionHandler : MonoBehaviour
 
 	protected void OnCollisionExit(Collision collision)
 	{
-		activeCollisions.RemoveAll((Collision x) => x.collider == collision.collider);
+		activeCollisions.RemoveAll(x => x.collider == collision.collider);
 		UpdateCollidingCart();
 	}
 
@@ -94,13 +94,13 @@ public class CollisionHandler : MonoBehaviour
 	{
 		// The impact detector's current cart comes first; otherwise it uses the first active
 		// contact whose collider has a cart among its parents, or null.
-		collidingCart = impactDetector.currentCart ?? activeCollisions.Select((Collision x) => ((Component)x.collider).GetComponentInParent<PhysGrabCart>()).FirstOrDefault((PhysGrabCart cart) => cart is not null);
+		collidingCart = impactDetector.currentCart ?? activeCollisions.Select(x => x.collider.GetComponentInParent<PhysGrabCart>()).FirstOrDefault(cart => cart is not null);
 	}
 
 	protected void OnCollisionStay(Collision other)
 	{
 		int num = 1 << other.gameObject.layer;
-		if ((num & (int)layerMask) > 0)
+		if ((num & layerMask) > 0)
 		{
 			collisionTimer = 0.1f;
 		}

@@ -18,7 +18,7 @@ public class EffectHandler : MonoBehaviour
 
 	internal void Awake()
 	{
-		controller = ((Component)this).GetComponent<DeathHeadController>();
+		controller = GetComponent<DeathHeadController>();
 		// One copy is made for each source particle system, all under a single child object at the
 		// head's origin.
 		ParticleSystem[] tumbleBreakFreeEffect = controller.deathHead.playerAvatar.playerAvatarVisuals.tumbleBreakFreeEffect;
@@ -26,7 +26,7 @@ public class EffectHandler : MonoBehaviour
 		{
 			transform = 
 			{
-				parent = ((Component)this).transform,
+				parent = transform,
 				localPosition = Vector3.zero
 			}
 		};
@@ -34,7 +34,7 @@ public class EffectHandler : MonoBehaviour
 		for (int i = 0; i < tumbleBreakFreeEffect.Length; i++)
 		{
 			breakEffect[i] = Object.Instantiate(tumbleBreakFreeEffect[i], obj.transform);
-			((Component)breakEffect[i]).transform.localPosition = Vector3.zero;
+			breakEffect[i].transform.localPosition = Vector3.zero;
 		}
 	}
 
@@ -42,7 +42,7 @@ public class EffectHandler : MonoBehaviour
 	{
 		for (int i = 0; i < breakEffect.Length; i++)
 		{
-			((Component)breakEffect[i]).transform.position = ((Component)this).transform.TransformPoint(particleOffset);
+			breakEffect[i].transform.position = transform.TransformPoint(particleOffset);
 			// The position is set on each play, so the local offset follows the head's current
 			// rotation.
 			breakEffect[i].Play();
@@ -54,12 +54,12 @@ public class EffectHandler : MonoBehaviour
 		if (!PlayerController.instance.playerAvatarScript.isDisabled)
 		{
 			Vector3 localCameraPosition = PlayerController.instance.playerAvatarScript.localCameraPosition;
-			float num = Vector3.Distance(((Component)this).transform.position, localCameraPosition);
+			float num = Vector3.Distance(transform.position, localCameraPosition);
 			// Both the 10-unit range and the on-screen test must pass before the line-of-sight ray
 			// is cast.
-			if (num <= 10f && SemiFunc.OnScreen(((Component)this).transform.position, -0.15f, -0.15f))
+			if (num <= 10f && SemiFunc.OnScreen(transform.position, -0.15f, -0.15f))
 			{
-				Vector3 vector = localCameraPosition - ((Component)this).transform.position;
+				Vector3 vector = localCameraPosition - transform.position;
 				Vector3 direction = vector.normalized;
 				// The ray runs from the head's centre toward the camera for exactly the measured
 				// distance, so any Default hit in between blocks the effect. True is returned only

@@ -57,10 +57,10 @@ public class EyeHandler : MonoBehaviour
 
 	protected void Awake()
 	{
-		controller = ((Component)this).GetComponent<DeathHeadController>();
+		controller = GetComponent<DeathHeadController>();
 		deathHead = controller.deathHead;
 		eyeFlickerCurve = AssetManager.instance.animationCurveInOut;
-		((Component)deathHead.eyeFlashLight).transform.localPosition = new Vector3(0f, 0.13f, 0.008f);
+		deathHead.eyeFlashLight.transform.localPosition = new Vector3(0f, 0.13f, 0.008f);
 		// The eye light becomes a hard-shadowed 120-degree spot and starts at zero intensity until
 		// one of the effects raises it.
 		deathHead.eyeFlashLight.type = LightType.Spot;
@@ -79,7 +79,7 @@ public class EyeHandler : MonoBehaviour
 		{
 			deathHead.eyeFlash = false;
 			EyeColor();
-			if (DHHConfigManager.flashLightFlicker.Value && eyeFlickerConditions.Any((Func<bool> x) => x()))
+			if (DHHConfigManager.flashLightFlicker.Value && eyeFlickerConditions.Any(x => x()))
 			{
 				EyeFlicker();
 			}
@@ -96,7 +96,7 @@ public class EyeHandler : MonoBehaviour
 
 	private void EyeColor()
 	{
-		if (eyeNegativeConditions.Any((Func<bool> x) => x()))
+		if (eyeNegativeConditions.Any(x => x()))
 		{
 			// At 2 per second the warning colour fades fully in or out in 0.5 s.
 			eyeWarningLerp = Mathf.Min(eyeWarningLerp + 2f * Time.deltaTime, 1f);
@@ -115,7 +115,7 @@ public class EyeHandler : MonoBehaviour
 	{
 		eyeShineLerp = 0f;
 		// A shine that reached 1 left the light inactive; the flicker needs it lit.
-		((Component)deathHead.eyeFlashLight).gameObject.SetActive(true);
+		deathHead.eyeFlashLight.gameObject.SetActive(true);
 		nextFlickerTimer -= Time.deltaTime;
 		if (nextFlickerTimer <= 0f)
 		{
@@ -162,11 +162,11 @@ public class EyeHandler : MonoBehaviour
 		}
 		// The light stays active only while the shine is below 1, and SetActive is called only
 		// when that differs from the current state.
-		if (((Component)deathHead.eyeFlashLight).gameObject.activeSelf ^ eyeShineLerp < 1f)
+		if (deathHead.eyeFlashLight.gameObject.activeSelf ^ eyeShineLerp < 1f)
 		{
-			((Component)deathHead.eyeFlashLight).gameObject.SetActive(eyeShineLerp < 1f);
+			deathHead.eyeFlashLight.gameObject.SetActive(eyeShineLerp < 1f);
 		}
-		if (((Component)deathHead.eyeFlashLight).gameObject.activeSelf)
+		if (deathHead.eyeFlashLight.gameObject.activeSelf)
 		{
 			deathHead.eyeMaterial.SetFloat(deathHead.eyeMaterialAmount, deathHead.eyeFlashCurve.Evaluate(eyeShineLerp));
 			deathHead.eyeFlashLight.intensity = deathHead.eyeFlashCurve.Evaluate(eyeShineLerp) * eyeShineIntensity;

@@ -69,9 +69,9 @@ public class HopHandler : MonoBehaviour
 
 	protected void Awake()
 	{
-		controller = ((Component)this).GetComponent<DeathHeadController>();
+		controller = GetComponent<DeathHeadController>();
 		rb = controller.rb;
-		controller.m_HeadJumpEvent.AddListener(new UnityAction(OnHeadJump));
+		controller.m_HeadJumpEvent.AddListener(OnHeadJump);
 	}
 
 	protected void Update()
@@ -134,7 +134,7 @@ public class HopHandler : MonoBehaviour
 	internal void HopRealign(Vector3 forwardVector)
 	{
 		// The request is ignored during cooldown or while the body is kinematic.
-		if (!(cooldownTimer > 0f) && !rb.isKinematic)
+		if (cooldownTimer <= 0f && !rb.isKinematic)
 		{
 			controller.m_HeadHopEvent.Invoke();
 			rb.AddForce(new Vector3(0f, JumpForce, 0f), ForceMode.Impulse);
@@ -151,7 +151,7 @@ public class HopHandler : MonoBehaviour
 	[PunRPC]
 	internal void HopRealign(Vector3 forwardVector, Vector3 moveDirection)
 	{
-		if (!(cooldownTimer > 0f) && !rb.isKinematic)
+		if (cooldownTimer <= 0f && !rb.isKinematic)
 		{
 			controller.m_HeadHopEvent.Invoke();
 			rb.AddForce(new Vector3(0f, JumpForce, 0f), ForceMode.Impulse);

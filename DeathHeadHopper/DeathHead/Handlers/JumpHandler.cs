@@ -41,9 +41,9 @@ public class JumpHandler : MonoBehaviourPun
 
 	protected void Awake()
 	{
-		controller = ((Component)this).GetComponent<DeathHeadController>();
+		controller = GetComponent<DeathHeadController>();
 		rb = controller.rb;
-		controller.m_HeadHopEvent.AddListener(new UnityAction(OnHeadHop));
+		controller.m_HeadHopEvent.AddListener(OnHeadHop);
 	}
 
 	protected void Update()
@@ -73,7 +73,7 @@ public class JumpHandler : MonoBehaviourPun
 				}
 				else
 				{
-					photonView.RPC("HeadJumped", RpcTarget.All, new object[] { JumpForce });
+					photonView.RPC("HeadJumped", RpcTarget.All, JumpForce);
 				}
 			}
 		}
