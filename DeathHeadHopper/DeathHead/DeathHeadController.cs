@@ -193,14 +193,9 @@ public class DeathHeadController : MonoBehaviourPun
 		}
 		// This is null for a ground anchor, which skips the test; a cart anchor qualifies if its
 		// cart was grabbed within the last 2 s.
-		float? num = anchorHandler.timeSinceAnchorCartGrabbed;
-		if (num.HasValue)
+		if (anchorHandler.timeSinceAnchorCartGrabbed < 2f)
 		{
-			num = anchorHandler.timeSinceAnchorCartGrabbed;
-			if (num.HasValue && num.GetValueOrDefault() < 2f)
-			{
-				return true;
-			}
+			return true;
 		}
 		if (timeSinceGrabbed < timeInTruck)
 		{

@@ -112,8 +112,7 @@ internal class AnchorHandler : MonoBehaviour
 		// point where the tether starts to change colour.
 		bool IsOutsideAnchorRange()
 		{
-			float num = controller.anchorHandler.distanceFromAnchor / controller.anchorHandler.AnchorRadius;
-			return num > controller.anchorHandler.lightThreshold;
+			return controller.anchorHandler.distanceFromAnchor / controller.anchorHandler.AnchorRadius > controller.anchorHandler.lightThreshold;
 		}
 		controller.eyeHandler.eyeNegativeConditions.Add(IsOutsideAnchorRange);
 		controller.eyeHandler.eyeFlickerConditions.Add(IsOutsideAnchorRange);
@@ -226,9 +225,9 @@ internal class AnchorHandler : MonoBehaviour
 	{
 		if (SemiFunc.IsMasterClientOrSingleplayer())
 		{
-			bool flag = isAnchored && distanceFromAnchor > PhaseRadius && anchorCart != null && !controller.phaseHandler.phasing && phaseTimer <= 0f;
-			phaseTimer = ((flag || controller.phaseHandler.phasing) ? 0.5f : (phaseTimer - Time.deltaTime));
-			if (flag || controller.phaseHandler.phasing)
+			bool shouldPhase = isAnchored && distanceFromAnchor > PhaseRadius && anchorCart != null && !controller.phaseHandler.phasing && phaseTimer <= 0f;
+			phaseTimer = ((shouldPhase || controller.phaseHandler.phasing) ? 0.5f : (phaseTimer - Time.deltaTime));
+			if (shouldPhase || controller.phaseHandler.phasing)
 			{
 				controller.phaseHandler.PhaseToPoint(CartCenterPhasePoint.GetValueOrDefault(anchorOrigin + phasePointOffset));
 			}
@@ -294,9 +293,9 @@ internal class AnchorHandler : MonoBehaviour
 	{
 		if (anchorTether == null)
 		{
-			GameObject obj = new GameObject("HeadAnchorTether");
-			obj.transform.parent = transform;
-			anchorTether = obj.AddComponent<Tether>();
+			GameObject tetherObject = new GameObject("HeadAnchorTether");
+			tetherObject.transform.parent = transform;
+			anchorTether = tetherObject.AddComponent<Tether>();
 		}
 		anchorTether.gameObject.SetActive(value: true);
 		anchorOrigin = position ?? transform.position;

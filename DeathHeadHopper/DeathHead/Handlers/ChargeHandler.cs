@@ -140,16 +140,16 @@ public class ChargeHandler : MonoBehaviour
 			}
 			else
 			{
-				Vector3 vector = ((frozenVelocity != Vector3.zero) ? frozenVelocity : rb.velocity);
+				Vector3 velocity = ((frozenVelocity != Vector3.zero) ? frozenVelocity : rb.velocity);
 				frozenVelocity = Vector3.zero;
 				// The speed stays fixed at chargeStrength while the direction follows the current
 				// velocity, so a bounce redirects the charge without slowing it. A stored frozen
 				// velocity is used once and then cleared.
-				rb.velocity = chargeStrength * vector.normalized;
+				rb.velocity = chargeStrength * velocity.normalized;
 				// Turns the head's up axis toward its travel direction at no more than
 				// chargeRotation degrees per second, for example 32 degrees in a 0.02 s step.
-				Quaternion quaternion = Quaternion.FromToRotation(transform.up, rb.velocity) * transform.rotation;
-				rb.MoveRotation(Quaternion.RotateTowards(rb.rotation, quaternion, chargeRotation * Time.fixedDeltaTime));
+				Quaternion travelRotation = Quaternion.FromToRotation(transform.up, rb.velocity) * transform.rotation;
+				rb.MoveRotation(Quaternion.RotateTowards(rb.rotation, travelRotation, chargeRotation * Time.fixedDeltaTime));
 				chargeTimer += Time.fixedDeltaTime;
 			}
 		}
@@ -159,17 +159,17 @@ public class ChargeHandler : MonoBehaviour
 		}
 		// Kinematic during windup, so all motion comes from MovePosition and MoveRotation below.
 		rb.isKinematic = true;
-		Quaternion quaternion2 = Quaternion.FromToRotation(transform.up, chargeDirection) * transform.rotation;
-		rb.MoveRotation(Quaternion.RotateTowards(rb.rotation, quaternion2, windupRotationMultiplier * Time.fixedDeltaTime));
+		Quaternion aimRotation = Quaternion.FromToRotation(transform.up, chargeDirection) * transform.rotation;
+		rb.MoveRotation(Quaternion.RotateTowards(rb.rotation, aimRotation, windupRotationMultiplier * Time.fixedDeltaTime));
 		Vector3 position = rb.position;
 		// Only magnitudes are compared, so the sign of the accumulated offset does not matter. The
 		// lift stops once it reaches the target height, for example 0.4 units at 1.5 units/s takes
 		// about 0.27 s.
 		if (currentStartOffset.magnitude < targetStartOffset.magnitude)
 		{
-			Vector3 vector2 = Vector3.MoveTowards(position, position + targetStartOffset, startOffsetMoveMultiplier * Time.fixedDeltaTime);
-			currentStartOffset += position - vector2;
-			position = vector2;
+			Vector3 liftedPosition = Vector3.MoveTowards(position, position + targetStartOffset, startOffsetMoveMultiplier * Time.fixedDeltaTime);
+			currentStartOffset += position - liftedPosition;
+			position = liftedPosition;
 		}
 		// The velocity kept from before windup decays by 0.96 each step and moves the head only
 		// while it is not touching anything; OnCollisionStay zeroes it on contact.
@@ -203,8 +203,8 @@ public class ChargeHandler : MonoBehaviour
 		// purely as a count, so the same collider can appear more than once.
 		if (State == ChargeState.Charging && chargeTimer > 0.2f && Time.time - lastBounceTime > 0.1f)
 		{
-			int num = 1 << other.gameObject.layer;
-			if ((num & SemiFunc.LayerMaskGetShouldHits()) > 0)
+			int otherMask = 1 << other.gameObject.layer;
+			if ((otherMask & SemiFunc.LayerMaskGetShouldHits()) > 0)
 			{
 				lastBounceTime = Time.time;
 				bounceColliders.Add(other.collider);
@@ -251,8 +251,8 @@ public class ChargeHandler : MonoBehaviour
 			// With no ground found, the distance is 0 and the full minGroundOffset lift is used.
 			// For example, at 0.2 units above the ground the target lift is 0.6 - 0.2 = 0.4, and
 			// above 0.6 units it clamps to 0.
-			float num = (groundPointDown.HasValue ? Vector3.Distance(groundPointDown.Value, transform.position) : 0f);
-			targetStartOffset = new Vector3(0f, Mathf.Clamp(minGroundOffset - num, 0f, minGroundOffset), 0f);
+			float groundDistance = (groundPointDown.HasValue ? Vector3.Distance(groundPointDown.Value, transform.position) : 0f);
+			targetStartOffset = new Vector3(0f, Mathf.Clamp(minGroundOffset - groundDistance, 0f, minGroundOffset), 0f);
 			startVelocity = rb.velocity;
 			State = ChargeState.Windup;
 		}

@@ -99,8 +99,8 @@ public class CollisionHandler : MonoBehaviour
 
 	protected void OnCollisionStay(Collision other)
 	{
-		int num = 1 << other.gameObject.layer;
-		if ((num & layerMask) > 0)
+		int otherMask = 1 << other.gameObject.layer;
+		if ((otherMask & layerMask) > 0)
 		{
 			collisionTimer = 0.1f;
 		}

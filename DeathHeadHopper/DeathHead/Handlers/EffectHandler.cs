@@ -22,7 +22,7 @@ public class EffectHandler : MonoBehaviour
 		// One copy is made for each source particle system, all under a single child object at the
 		// head's origin.
 		ParticleSystem[] tumbleBreakFreeEffect = controller.deathHead.playerAvatar.playerAvatarVisuals.tumbleBreakFreeEffect;
-		GameObject obj = new GameObject("Death Head Hopper Break Effect")
+		GameObject breakEffectObject = new GameObject("Death Head Hopper Break Effect")
 		{
 			transform = 
 			{
@@ -33,7 +33,7 @@ public class EffectHandler : MonoBehaviour
 		breakEffect = new ParticleSystem[tumbleBreakFreeEffect.Length];
 		for (int i = 0; i < tumbleBreakFreeEffect.Length; i++)
 		{
-			breakEffect[i] = Object.Instantiate(tumbleBreakFreeEffect[i], obj.transform);
+			breakEffect[i] = Object.Instantiate(tumbleBreakFreeEffect[i], breakEffectObject.transform);
 			breakEffect[i].transform.localPosition = Vector3.zero;
 		}
 	}
@@ -54,17 +54,16 @@ public class EffectHandler : MonoBehaviour
 		if (!PlayerController.instance.playerAvatarScript.isDisabled)
 		{
 			Vector3 localCameraPosition = PlayerController.instance.playerAvatarScript.localCameraPosition;
-			float num = Vector3.Distance(transform.position, localCameraPosition);
+			float distance = Vector3.Distance(transform.position, localCameraPosition);
 			// Both the 10-unit range and the on-screen test must pass before the line-of-sight ray
 			// is cast.
-			if (num <= 10f && SemiFunc.OnScreen(transform.position, -0.15f, -0.15f))
+			if (distance <= 10f && SemiFunc.OnScreen(transform.position, -0.15f, -0.15f))
 			{
-				Vector3 vector = localCameraPosition - transform.position;
-				Vector3 direction = vector.normalized;
+				Vector3 direction = (localCameraPosition - transform.position).normalized;
 				// The ray runs from the head's centre toward the camera for exactly the measured
 				// distance, so any Default hit in between blocks the effect. True is returned only
 				// when the graphic was created.
-				if (!Physics.Raycast(controller.deathHead.physGrabObject.centerPoint, direction, out var _, num, LayerMask.GetMask("Default")))
+				if (!Physics.Raycast(controller.deathHead.physGrabObject.centerPoint, direction, out var _, distance, LayerMask.GetMask("Default")))
 				{
 					ValuableDiscover.instance.New(controller.deathHead.physGrabObject, state);
 					return true;

@@ -105,10 +105,10 @@ public class EyeHandler : MonoBehaviour
 		{
 			eyeWarningLerp = Mathf.Max(eyeWarningLerp - 2f * Time.deltaTime, 0f);
 		}
-		Color color = Color.Lerp(eyeColor, deathHead.eyeFlashNegativeColor, eyeWarningLerp);
-		Color color2 = Color.Lerp(eyeLightColor, deathHead.eyeFlashNegativeColor, eyeWarningLerp);
-		deathHead.eyeMaterial.SetColor(deathHead.eyeMaterialColor, color);
-		deathHead.eyeFlashLight.color = color2;
+		Color materialColor = Color.Lerp(eyeColor, deathHead.eyeFlashNegativeColor, eyeWarningLerp);
+		Color lightColor = Color.Lerp(eyeLightColor, deathHead.eyeFlashNegativeColor, eyeWarningLerp);
+		deathHead.eyeMaterial.SetColor(deathHead.eyeMaterialColor, materialColor);
+		deathHead.eyeFlashLight.color = lightColor;
 	}
 
 	private void EyeFlicker()

@@ -87,8 +87,8 @@ public class HopHandler : MonoBehaviour
 		if (isHopping && !rb.isKinematic)
 		{
 			hopTimer += Time.fixedDeltaTime;
-			Quaternion quaternion = hopTargetRotation * Quaternion.Inverse(rb.rotation);
-			quaternion.ToAngleAxis(out var angle, out var axis);
+			Quaternion rotationDelta = hopTargetRotation * Quaternion.Inverse(rb.rotation);
+			rotationDelta.ToAngleAxis(out var angle, out var axis);
 			// ToAngleAxis gives 0 to 360 degrees; wrapping to -180..180 takes the short way round,
 			// so 350 becomes -10.
 			if (angle > 180f)
@@ -97,7 +97,7 @@ public class HopHandler : MonoBehaviour
 			}
 			// The target spin is proportional to the remaining angle in radians times
 			// rotationForce.
-			Vector3 vector = axis.normalized * angle * Mathf.Deg2Rad * rotationForce;
+			Vector3 targetAngularVelocity = axis.normalized * angle * Mathf.Deg2Rad * rotationForce;
 			if (hopTimer > moveDelay && !hasMoved)
 			{
 				rb.AddForce(hopDirection * MoveForce, ForceMode.Impulse);
@@ -105,7 +105,7 @@ public class HopHandler : MonoBehaviour
 			}
 			// Blends toward the target spin with t = fixedDeltaTime × damping, which is 0.24 in a
 			// 0.02 s step.
-			rb.angularVelocity = Vector3.Lerp(rb.angularVelocity, vector, Time.fixedDeltaTime * damping);
+			rb.angularVelocity = Vector3.Lerp(rb.angularVelocity, targetAngularVelocity, Time.fixedDeltaTime * damping);
 			// The hop ends only when spin is under 0.03 and the facing is within 2 degrees of the
 			// target.
 			if (rb.angularVelocity.magnitude < velocityThreshold && Quaternion.Angle(rb.rotation, hopTargetRotation) < angleThreshold)
