@@ -24,8 +24,8 @@ namespace DeathHeadHopper.Helpers
 					|| instance.extractionPointCurrent.currentState == ExtractionPoint.State.PhaseTwoActiveExtracting
 					|| instance.extractionPointCurrent.currentState == ExtractionPoint.State.PhaseTwoComplete);
 		}
-			/// <summary>
-		/// Each level adds increase; past the first levels levels each further level adds factor times
+		/// <summary>
+		/// Each level adds increase; past the first `levels` levels each further level adds factor times
 		/// what the level before it added.
 		/// </summary>
 		public static float StatWithDiminishingReturns(float baseValue, float increase, int level, int levels, float factor)

@@ -187,7 +187,7 @@ public class DHHAbilityManager : MonoBehaviour
         // For example, after spots 0 and 2 arrive the count is 2 and nothing happens. The third
         // call sets spotsFetched and equips abilities at once.
         int fetchedCount = abilitySpots.Count(a => a != null);
-        if (fetchedCount != 3)
+        if (fetchedCount != abilitySlots)
         { return; }
 
         spotsFetched = true;

@@ -77,7 +77,7 @@ namespace DeathHeadHopper.Managers
 				}
 			}
 		}
-			/// <summary>
+		/// <summary>
 		/// Runs on the host: takes the ability's energy cost from that player's head, and has the owner's
 		/// client raise the ability's m_AbilityUsedLocal.
 		/// </summary>

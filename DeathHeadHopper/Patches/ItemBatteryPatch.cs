@@ -14,7 +14,6 @@ using System.Reflection;
 using System.Reflection.Emit;
 using Unity.VisualScripting;
 using UnityEngine;
-using static UnityEngine.UI.GridLayoutGroup;
 
 namespace DeathHeadHopper.Patches
 {

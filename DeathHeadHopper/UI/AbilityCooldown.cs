@@ -27,7 +27,7 @@ namespace DeathHeadHopper.UI
                 // The timer is clamped at zero. On the frame it reaches zero the circle is still
                 // redrawn at fill 1 and full opacity, and after that the outer check stops
                 // redraws. A cooldown of 0 therefore never reaches the division below.
-                cooldownTimer = Mathf.Max(cooldownTimer -= Time.deltaTime, 0f);
+                cooldownTimer = Mathf.Max(cooldownTimer - Time.deltaTime, 0f);
 
                 UpdateCooldownCircle();
             }

@@ -48,8 +48,6 @@ namespace UnityEngine.UI
         public Color effectColor;
         public Vector2 effectDistance;
     }
-
-    public class GridLayoutGroup : MonoBehaviour { }
 }
 
 namespace TMPro
